@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PlantWatcherReference : MonoBehaviour {
+	public PlantWatcher PlantWatcher {
+		get; set;
+	}
+}

@@ -1,0 +1,7 @@
+public enum ActivityMusicState
+{
+	Stopped,
+	FadeIn,
+	Playing,
+	FadeOut
+}

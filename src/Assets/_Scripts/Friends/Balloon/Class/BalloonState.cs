@@ -1,0 +1,15 @@
+namespace Friends.Balloon
+{
+	public enum BalloonState
+	{
+		Unknown,
+		Idle,
+		Deflated, 
+		Deflating, 
+		DeflatingToIdle,
+		Floating, 
+		Inflated,
+		Inflating,
+		Pop
+	}
+}

@@ -1,0 +1,9 @@
+namespace Friends.Balloon
+{
+	public enum BalloonTailState
+	{
+		Unknown,
+		Attached,
+		Detatched
+	}
+}

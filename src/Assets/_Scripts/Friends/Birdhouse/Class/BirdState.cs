@@ -1,0 +1,11 @@
+namespace Friends.Birdhouse
+{
+	public enum BirdState
+	{
+		Unknown,
+		Hidden,
+		Appear,
+		Tweet,
+		Complete
+	}
+}

@@ -1,0 +1,12 @@
+namespace Friends.Birdhouse
+{
+	public enum BirdhouseState
+	{
+		Unknown,
+		Nails,
+		Reveal,
+		Bird,
+		React,
+		Complete
+	}
+}

@@ -1,0 +1,10 @@
+namespace Friends.Birdhouse
+{
+	public enum NailState
+	{
+		Unknown,
+		Idle,
+		Drive,
+		Complete
+	}
+}

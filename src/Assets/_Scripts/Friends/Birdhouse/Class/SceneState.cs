@@ -1,0 +1,11 @@
+namespace Friends.Birdhouse
+{
+	public enum SceneState
+	{
+		Unknown,
+		Running,
+		Timeout,
+		Goodbye,
+		Complete
+	}
+}

@@ -1,0 +1,9 @@
+namespace Friends.Birdhouse
+{
+	public enum SparkleState
+	{
+		Running,
+		Stopping,
+		Stopped
+	}
+}

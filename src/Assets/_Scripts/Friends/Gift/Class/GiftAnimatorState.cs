@@ -1,0 +1,11 @@
+namespace Friends.Gift
+{
+	public enum GiftAnimatorState 
+	{
+		Unknown, 
+		Stashed, 
+		Idle, 
+		Opening, 
+		Opened
+	}
+}

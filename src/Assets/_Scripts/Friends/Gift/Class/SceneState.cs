@@ -1,0 +1,11 @@
+namespace Friends.Gift
+{
+	public enum SceneState
+	{
+		Unknown,
+		Running,
+		Timeout,
+		Goodbye,
+		Complete
+	}
+}

@@ -1,0 +1,5 @@
+public interface ICurtainCallExtrasNotificationDelegate : ICurtainCallNotificationDelegate
+{
+	void TransitionInStart();
+	void TransitionOutStart();
+}

@@ -1,0 +1,5 @@
+public interface ICurtainCallNotificationDelegate
+{
+	void TransitionInComplete();
+	void TransitionOutComplete();
+}

@@ -1,0 +1,5 @@
+public interface IDoorTransitionListener
+{
+	void DoorCloseComplete();
+	void DoorOpenComplete();
+}

@@ -1,0 +1,9 @@
+namespace Friends.Nap
+{
+	public enum BlanketDrop
+	{
+		Unknown,
+		On,
+		Off
+	}
+}

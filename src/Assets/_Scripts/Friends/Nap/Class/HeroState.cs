@@ -1,0 +1,11 @@
+namespace Friends.Nap
+{
+	public enum HeroState
+	{
+		Unknown,
+		Idle,
+		IdleToSleep,
+		Sleep,
+		Yawn
+	}
+}

@@ -1,0 +1,10 @@
+namespace Friends.Nap
+{
+	public enum NapState
+	{
+		Unknown,
+		Active,
+		Timeout,
+		Complete
+	}
+}

@@ -1,0 +1,9 @@
+namespace Friends.Train
+{
+	public enum BallColor
+	{
+		Blue,
+		Purple,
+		Red
+	}
+}

@@ -1,0 +1,7 @@
+public enum WorldMusicState
+{
+	Stopped,
+	FadeIn,
+	Playing,
+	FadeOut
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+
+using SagoAudio;
+
+public class AdjustAmbientVolumeBasedOnCameraAltitude : MonoBehaviour {
+    public float MaxY;
+    public float VolumeAtMaxY;
+
+    public float GroundY;
+    public float VolumeAtGroundY;
+
+    // Start
+    void Start() {
+        SagoAudio.AudioManager.Instance.Volume = 1f;
+    }
+
+    //---
+    void Update() {
+        float camY = Camera.main.GetComponent<Transform>().position.y;
+
+        float delta = MaxY - camY;
+        float range = MaxY - GroundY;
+
+        float percent = Mathf.Clamp((delta / range), 0f, 1f);
+
+        float range2 = VolumeAtGroundY - VolumeAtMaxY;
+        float value = VolumeAtMaxY + percent * (range2);
+
+        GetComponent<AudioSource>().volume = value;
+    }
+}

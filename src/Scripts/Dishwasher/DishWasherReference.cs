@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DishWasherReference : MonoBehaviour {
+	public DishWasher DishWasher {
+		get;
+		set;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HostGuestActivitiesDebugMenu : MonoBehaviour
+{
+		public static string Activity { get; protected set; }
+		private bool IsOpen { get; set; }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Friends 
+{
+	public interface IPooledObject
+	{
+		GameObjectPool GameObjectPool{set;}
+		void Destroy();
+	}
+}

@@ -1,5 +1,3 @@
-using SagoApp;
-using SagoNavigation;
 using UnityEngine;
 
 namespace Friends {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using SagoAudio;
 
 public class AdjustAmbientVolumeBasedOnCameraAltitude : MonoBehaviour {
     public float MaxY;

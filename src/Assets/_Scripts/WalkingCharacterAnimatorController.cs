@@ -75,13 +75,13 @@ public class WalkingCharacterAnimatorController : MonoBehaviour
 	[SerializeField]
 	private ChangeHeroWalkingMeshAnimation animationChangedDelegate;
 	
-	private CalterelEngine.MeshAnimator ma;
+	private SagoEngine.MeshAnimator ma;
 	private float animationBeganTime;
 	
 	// Use this for initialization
 	void Start () 
 	{
-		ma = GetComponent<CalterelEngine.MeshAnimator>();
+		ma = GetComponent<SagoEngine.MeshAnimator>();
 	}
 	
 	public void Reset()

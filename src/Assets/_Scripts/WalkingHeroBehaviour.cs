@@ -1,5 +1,5 @@
 using UnityEngine;
-using CalterelTouch;
+using SagoTouch;
 
 public class WalkingHeroBehaviour : MonoBehaviour, ISingleTouchObserver
 {
@@ -292,7 +292,7 @@ public class WalkingHeroBehaviour : MonoBehaviour, ISingleTouchObserver
 		Transform.Translate(0, 1, 0);
 	}
 	
-	public bool OnTouchBegan(CalterelTouch.Touch touch)
+	public bool OnTouchBegan(SagoTouch.Touch touch)
 	{
 		// If I'm not visible, ignore.
 		// Or if input is ignored, ignore
@@ -317,17 +317,17 @@ public class WalkingHeroBehaviour : MonoBehaviour, ISingleTouchObserver
 		return false;
 	}
 
-	public void OnTouchMoved(CalterelTouch.Touch touch)
+	public void OnTouchMoved(SagoTouch.Touch touch)
 	{
 		
 	}
 	
-	public void OnTouchEnded(CalterelTouch.Touch touch)
+	public void OnTouchEnded(SagoTouch.Touch touch)
 	{
 		
 	}
 	
-	public void OnTouchCancelled(CalterelTouch.Touch touch)
+	public void OnTouchCancelled(SagoTouch.Touch touch)
 	{
 		
 	}

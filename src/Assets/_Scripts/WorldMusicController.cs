@@ -1,6 +1,6 @@
 using System.Collections;
-using CalterelAudio;
-using CalterelEasing;
+using SagoAudio;
+using SagoEasing;
 using UnityEngine;
 
 [RequireComponent(typeof(AudioSource))]

@@ -1,8 +1,8 @@
 using UnityEngine;
 
-using CalterelEngine;
+using SagoEngine;
 
-public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
+public class DishWasher : MonoBehaviour, SagoEngine.IMeshAnimatorDelegate
 {
     public enum States {
         Idle,
@@ -19,9 +19,9 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
     
     private TargetTrackingFace m_Face;
     private DishWasher m_Friend;
-    private CalterelEngine.MeshAnimator m_HighFiveBurst;
+    private SagoEngine.MeshAnimator m_HighFiveBurst;
     private Transform m_HighFiveMarker;
-    private CalterelEngine.MeshSet m_MeshSet;
+    private SagoEngine.MeshSet m_MeshSet;
     private FaucetNozzle m_Nozzle;
     private Transform m_Transform;
 
@@ -52,7 +52,7 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
         State = (ShouldPlaySprayIn) ? States.SprayIn : State;
     }
     
-    public CalterelEngine.MeshAnimator Animator {
+    public SagoEngine.MeshAnimator Animator {
         get { return MeshSet.ActiveElement.Animator; }
     }
 
@@ -88,9 +88,9 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
             return m_Friend;
         }
     }
-    public CalterelEngine.MeshAnimator HighFiveBurst {
+    public SagoEngine.MeshAnimator HighFiveBurst {
         get {
-            m_HighFiveBurst = m_HighFiveBurst ?? GameObject.Find("HighFiveBurst").GetComponent<CalterelEngine.MeshAnimator>();
+            m_HighFiveBurst = m_HighFiveBurst ?? GameObject.Find("HighFiveBurst").GetComponent<SagoEngine.MeshAnimator>();
             return m_HighFiveBurst;
         }
     }
@@ -111,8 +111,8 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
     public bool IsHost {
         get { return !IsGuest; }
     }
-    public CalterelEngine.MeshSet MeshSet {
-        get { return m_MeshSet = m_MeshSet ?? GetComponentInChildren<CalterelEngine.MeshSet>(); }
+    public SagoEngine.MeshSet MeshSet {
+        get { return m_MeshSet = m_MeshSet ?? GetComponentInChildren<SagoEngine.MeshSet>(); }
     }
     public FaucetNozzle Nozzle {
         get { return m_Nozzle = m_Nozzle ?? FindObjectOfType<FaucetNozzle>(); }
@@ -171,14 +171,14 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
         UpdateHighFive();
     }
 
-    public void OnMeshAnimatorFrame(CalterelEngine.MeshAnimator animator) {
+    public void OnMeshAnimatorFrame(SagoEngine.MeshAnimator animator) {
         PlayMeshAudio(animator);
         CheckDishDry(animator);
     }
 
-    public void OnMeshAnimatorPlay(CalterelEngine.MeshAnimator animator) {}
+    public void OnMeshAnimatorPlay(SagoEngine.MeshAnimator animator) {}
     
-    public void OnMeshAnimatorStop(CalterelEngine.MeshAnimator animator) {
+    public void OnMeshAnimatorStop(SagoEngine.MeshAnimator animator) {
         switch (State) {
             case States.ShowDish:
                 OnShowDishComplete();
@@ -201,7 +201,7 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
         }
     }
 
-    private void PlayMeshAudio(CalterelEngine.MeshAnimator animator) {
+    private void PlayMeshAudio(SagoEngine.MeshAnimator animator) {
         AudioClip[] audioClips = null;
         
         if (animator.Animation != null && animator.Animation.Audio != null) {
@@ -210,7 +210,7 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
         
         if (audioClips != null) {
             foreach (AudioClip clip in audioClips) {
-                CalterelAudio.AudioManager.Instance.Play(clip, transform);
+                SagoAudio.AudioManager.Instance.Play(clip, transform);
             }
         }
     }
@@ -296,7 +296,7 @@ public class DishWasher : MonoBehaviour, CalterelEngine.IMeshAnimatorDelegate
         }
     }
     
-    private void CheckDishDry(CalterelEngine.MeshAnimator animator) {
+    private void CheckDishDry(SagoEngine.MeshAnimator animator) {
         if (State == States.DryDish && Dish.State != global::Dish.States.Dry && animator.CurrentFrame > 18) {
             OnDishDry();
         }

@@ -1,18 +1,17 @@
 using UnityEngine;
 
-using CalterelEngine;
 
 public class DishWasherDryDish : MonoBehaviour {
-    private CalterelEngine.MeshAnimator m_Master;
-    private CalterelEngine.MeshAnimator m_Slave;
+    private SagoEngine.MeshAnimator m_Master;
+    private SagoEngine.MeshAnimator m_Slave;
     private Renderer m_SlaveRenderer;
 
-    public CalterelEngine.MeshAnimator Master {
-        get { return m_Master = m_Master ?? GetComponent<CalterelEngine.MeshAnimator>(); }
+    public SagoEngine.MeshAnimator Master {
+        get { return m_Master = m_Master ?? GetComponent<SagoEngine.MeshAnimator>(); }
     }
     
-    public CalterelEngine.MeshAnimator Slave {
-        get { return m_Slave = m_Slave ?? GetComponent<Transform>().Find("Slave").GetComponent<CalterelEngine.MeshAnimator>(); }
+    public SagoEngine.MeshAnimator Slave {
+        get { return m_Slave = m_Slave ?? GetComponent<Transform>().Find("Slave").GetComponent<SagoEngine.MeshAnimator>(); }
     }
     
     public Renderer SlaveRenderer {

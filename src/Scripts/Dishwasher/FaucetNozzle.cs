@@ -1,6 +1,6 @@
 using UnityEngine;
-using CalterelTouch;
-using Touch = CalterelTouch.Touch;
+using SagoTouch;
+using Touch = SagoTouch.Touch;
 
 public class FaucetNozzle : MonoBehaviour {
 	

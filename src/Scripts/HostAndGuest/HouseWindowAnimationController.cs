@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CalterelEngine;
+using SagoEngine;
 
 public class HouseWindowAnimationController : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CalterelEngine;
+using SagoEngine;
 
 [ExecuteInEditMode]
 public class SetCalterelMeshForParticleEmitter : MonoBehaviour

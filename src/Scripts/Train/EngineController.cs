@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using CalterelEngine;
+using SagoEngine;
 using UnityEngine;
 
 namespace Friends.Train
@@ -44,7 +44,7 @@ namespace Friends.Train
       Velocity = velocity;
     }
 
-    protected override void Grab (CalterelTouch.Touch touch)
+    protected override void Grab (SagoTouch.Touch touch)
     {
       base.Grab(touch);
     }
@@ -261,7 +261,7 @@ namespace Friends.Train
       }
     }
 
-    public void OnCarGrabbed (CarController car, CalterelTouch.Touch touch)
+    public void OnCarGrabbed (CarController car, SagoTouch.Touch touch)
     {
       Grab(touch);
     }

@@ -1,6 +1,6 @@
 using System;
-using CalterelEasing;
-using CalterelEngine;
+using SagoEasing;
+using SagoEngine;
 using UnityEngine;
 
 namespace Friends.Train

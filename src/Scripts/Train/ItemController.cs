@@ -11,7 +11,7 @@ namespace Friends.Train
       base.Awake();
     }
 
-    protected override void Grab (CalterelTouch.Touch touch)
+    protected override void Grab (SagoTouch.Touch touch)
     {
       base.Grab(touch);
 

@@ -1,5 +1,3 @@
-using DalvoMex;
-using SagoApp;
 using UnityEngine;
 
 public class BackButtonListener : MonoBehaviour {

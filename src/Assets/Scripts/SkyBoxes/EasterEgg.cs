@@ -1,6 +1,5 @@
 using UnityEngine;
 using SagoTouch;
-using SagoAudio;
 using SagoApp;
 using System.Collections;
 

@@ -1,5 +1,4 @@
 using Friends.Buttons;
-using Calterel.Animation;
 using System;
 using System.Collections;
 
@@ -260,7 +259,7 @@ namespace Friends.Bubble
 			// Start the Game
 			State = BubbleSceneControllerState.Playing;
 
-			CalterelDebug.DevUI.AddPage( "Bubble Scene", this, DevUIPage, null );
+			SagoDebug.DevUI.AddPage( "Bubble Scene", this, DevUIPage, null );
 		}
 		/// <summary>
 		/// Unity Engine callback to react to being enabled.
@@ -407,7 +406,7 @@ namespace Friends.Bubble
 		/// Draw the DevUIPage.
 		/// </summary>
 		/// <param name="page">The dev UI page being drawn</param>
-		private void DevUIPage( CalterelDebug.DevUI.DevUIPage page )
+		private void DevUIPage( SagoDebug.DevUI.DevUIPage page )
 		{
 			GUILayoutOption[] options = new GUILayoutOption[] { GUILayout.Width( 200 ) };
 

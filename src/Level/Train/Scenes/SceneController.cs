@@ -1,16 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Sago;
-using Sago.Animation;
-using SagoAudio;
-using SagoDiagnostics;
-using SagoEngine;
-using SagoNavigation;
-using SagoText;
-using SagoTouch;
 using System.Runtime.CompilerServices;
-using SagoTween;
 
 namespace Friends.Train {
     public class SceneController : ActivityItemController {

@@ -1,8 +1,6 @@
 using UnityEngine;
-using Sago;
 using SagoAudio;
 using SagoEngine;
-using SagoFX;
 
 namespace Friends.Train {
     public class SparkleController : MonoBehaviour, IMeshAnimatorDelegate {

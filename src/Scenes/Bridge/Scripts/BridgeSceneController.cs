@@ -1,9 +1,5 @@
 using SagoAudio;
-using SagoBiz;
-using SagoDiagnostics;
 using SagoNavigation;
-using SagoPlatform;
-using SagoPrefs;
 using SagoTouch;
 using System;
 using System.Collections;

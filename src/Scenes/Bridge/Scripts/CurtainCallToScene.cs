@@ -5,18 +5,6 @@ using UnityEngine;
 
 using Friends;
 
-#region Scene Delegates
-public interface ICurtainCallNotificationDelegate {
-    void TransitionInComplete();
-    void TransitionOutComplete();
-}
-
-public interface ICurtainCallExtrasNotificationDelegate : ICurtainCallNotificationDelegate {
-    void TransitionInStart();
-    void TransitionOutStart();
-}
-#endregion
-
 public class CurtainCallToScene : MonoBehaviour, IDoorTransitionListener {
     static CurtainCallToScene instance;
     public static CurtainCallToScene Instance { get { return instance; } }

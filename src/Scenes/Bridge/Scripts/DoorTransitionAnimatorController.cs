@@ -1,7 +1,4 @@
-using Sago;
-using Sago.Animation;
 
-using SagoAudio;
 using SagoEngine;
 
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DalvoMex;
 
 using Friends.Buttons;
 
@@ -8,7 +7,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class HomeButtonBehaviour : MonoBehaviour {
     [SerializeField] private string nextScene = "WorldScene";

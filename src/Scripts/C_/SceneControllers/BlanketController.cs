@@ -1,8 +1,8 @@
-using CalterelApp;
-using CalterelEngine;
-using CalterelTouch;
+using SagoEngine;
+using SagoTouch;
 using System.Collections.Generic;
 using UnityEngine;
+using Touch = SagoTouch.Touch;
 
 namespace Friends.Nap
 {

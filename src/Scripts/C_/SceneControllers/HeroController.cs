@@ -1,6 +1,7 @@
 using UnityEngine;
-using CalterelEngine;
-using CalterelTouch;
+using SagoEngine;
+using SagoTouch;
+using Touch = SagoTouch.Touch;
 
 namespace Friends.Nap
 {

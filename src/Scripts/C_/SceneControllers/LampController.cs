@@ -1,7 +1,8 @@
-using CalterelApp;
+using SagoApp;
 using System.Collections.Generic;
-using CalterelTouch;
+using SagoTouch;
 using UnityEngine;
+using Touch = SagoTouch.Touch;
 
 namespace Friends.Nap
 {

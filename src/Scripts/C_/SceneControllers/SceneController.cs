@@ -1,7 +1,8 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
-using CalterelTouch;
+using SagoTouch;
+using Touch = SagoTouch.Touch;
 
 namespace Friends.Gift
 {

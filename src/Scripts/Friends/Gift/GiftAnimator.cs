@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using CalterelPhoenix;
-using CalterelEngine;
-using CalterelTouch;
+using SagoEngine;
 
 namespace Friends.Gift {
 

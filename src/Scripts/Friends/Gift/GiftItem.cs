@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using CalterelPhoenix;
 
 namespace Friends.Gift {
     public class GiftItem : ActivityItem {
@@ -100,7 +99,7 @@ namespace Friends.Gift {
             }
     	}
 
-        protected override void Grab(CalterelTouch.Touch touch)
+        protected override void Grab(SagoTouch.Touch touch)
         {
             if (Animator.State != GiftAnimatorState.Opening)
             {

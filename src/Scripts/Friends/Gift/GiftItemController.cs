@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using CalterelPhoenix;
 
 namespace Friends.Gift {
     public class GiftItemController : ActivityItemController {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Linq;
-using CalterelPhoenix;
-using CalterelEngine;
-using CalterelTouch;
+using SagoEngine;
 
 namespace Friends.Gift {
     public class HeroController : MonoBehaviour, IMeshAnimatorDelegate {
@@ -409,7 +407,7 @@ namespace Friends.Gift {
                 }
             }
 
-            GetComponent<Transform>().localPosition = CalterelEasing.Cubic.EaseInOut(DefaultOffset, GetOffsetTarget(State), GetOffsetEnvelope(State));
+            GetComponent<Transform>().localPosition = SagoEasing.Cubic.EaseInOut(DefaultOffset, GetOffsetTarget(State), GetOffsetEnvelope(State));
         }
 
         //

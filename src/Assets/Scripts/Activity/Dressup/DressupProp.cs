@@ -1,5 +1,4 @@
 using UnityEngine;
-using SagoTouch;
 
 public class DressupProp : ActivityItem
 {

@@ -1,8 +1,8 @@
-using JalteTra;
-using PelneTra;
+using SagoAudio;
+using SagoTouch;
 using System.Collections.Generic;
 using UnityEngine;
-using Touch = PelneTra.Touch;
+using Touch = SagoTouch.Touch;
 
 namespace Friends.Bath
 {

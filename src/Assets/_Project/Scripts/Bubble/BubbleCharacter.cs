@@ -1,6 +1,6 @@
 using UnityEngine;
-using CalterelEngine;
-using CalterelDebug;
+using SagoEngine;
+using SagoDebug;
 
 namespace Friends.Bubble
 {
@@ -526,7 +526,7 @@ namespace Friends.Bubble
 				break;
 			}
 			
-			Transform.localPosition = CalterelEasing.Cubic.EaseInOut(DefaultOffset, GetOffsetTarget(State), GetOffsetEnvelope(State));
+			Transform.localPosition = SagoEasing.Cubic.EaseInOut(DefaultOffset, GetOffsetTarget(State), GetOffsetEnvelope(State));
 		}
 		
 		protected Vector3 DefaultOffset { get; set; }

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using CalterelAudio;
-using CalterelTouch;
-using Touch = CalterelTouch.Touch;
+using SagoAudio;
+using SagoTouch;
+using Touch = SagoTouch.Touch;
 
 namespace Friends.Bath
 {
@@ -1043,7 +1043,7 @@ namespace Friends.Bath
 
 		private void DrawCross(Vector2 position, Color color)
 		{
-			CalterelDebug.Debug.DrawCross(position, color, 0.1f, 0f, true);
+			SagoDebug.Debug.DrawCross(position, color, 0.1f, 0f, true);
 		}
 
 		private static float Cross(Vector2 a, Vector2 b)

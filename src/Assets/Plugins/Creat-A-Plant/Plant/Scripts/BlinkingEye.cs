@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Linq;
-using CalterelEngine;
+using SagoEngine;
 
 [RequireComponent(typeof(TargetTrackingFacePart))]
 public class BlinkingEye : MonoBehaviour, IMeshAnimatorDelegate

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Linq;
-using CalterelEngine;
-using CalterelPattern;
-using CalterelApp;
+using SagoEngine;
+using SagoApp;
 
 #pragma warning disable 0109
 
@@ -112,7 +111,7 @@ public class BallController : ItemController
 		}
 	}
 	
-	protected override void Grab(CalterelTouch.Touch touch)
+	protected override void Grab(SagoTouch.Touch touch)
 	{
 		if (State == STATE_CONNECTED)
 		{

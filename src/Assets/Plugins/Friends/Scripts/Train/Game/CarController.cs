@@ -1,7 +1,6 @@
 using UnityEngine;
-using CalterelEngine;
-using CalterelTouch;
-using CalterelApp;
+using SagoEngine;
+using SagoApp;
 
 #pragma warning disable 0109
 
@@ -123,7 +122,7 @@ public class CarController : ItemController
 		Velocity = velocity;
 	}
 
-	protected override void Grab(CalterelTouch.Touch touch)
+	protected override void Grab(SagoTouch.Touch touch)
 	{
 		if (State == STATE_CONNECTED)
 		{

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ChangeHeroWalkingMeshAnimation : MonoBehaviour
+{
+	public float animSpeed = 1f;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CharacterHouse : MonoBehaviour
+{
+	public string ownerName;
+	public float HeroOffset;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class HeavenBalloonRideBehaviour : MonoBehaviour
+{
+	public void Reset()
+	{
+	}
+
+	public void Hide()
+	{
+	}
+}

@@ -1,0 +1,5 @@
+public static class HostGuestActivities
+{
+		public static string hostName = "host";
+		public static string guestName = "guest";
+}

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Keyframe (plain replacement of the Unity engine's type).
+namespace UnityEngine {
+    public struct Keyframe {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+
+        public Keyframe(float time, float value, float inTangent, float outTangent) {
+            this.time = time;
+            this.value = value;
+            this.inTangent = inTangent;
+            this.outTangent = outTangent;
+        }
+    }
+}

@@ -103,6 +103,7 @@ namespace UnityEngine {
         public float gravityScale { get; set; } = 1f;
         public bool isKinematic { get; set; }
 
+        public Vector2 worldCenterOfMass { get { return position; } }
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
         public float rotation { get { return transform.eulerAngles.z; } set { transform.eulerAngles = new Vector3(0f, 0f, value); } }
 

@@ -26,6 +26,13 @@ namespace UnityEngine {
             return Euler(euler.x, euler.y, euler.z);
         }
 
+        public static Quaternion AngleAxis(float angle, Vector3 axis) {
+            var n = axis.normalized;
+            double h = angle * Mathf.Deg2Rad * 0.5;
+            float s = (float)Math.Sin(h);
+            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
+        }
+
         static Quaternion Axis(int axis, float degrees) {
             double h = degrees * Mathf.Deg2Rad * 0.5;
             float s = (float)Math.Sin(h);

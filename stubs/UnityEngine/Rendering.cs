@@ -19,6 +19,7 @@ namespace UnityEngine {
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
+        public void Optimize() { }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
 
         public void RecalculateBounds() {
@@ -47,6 +48,8 @@ namespace UnityEngine {
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; }
         public bool receiveShadows { get; set; }
+        public bool useLightProbes { get; set; }
+        public Material[] sharedMaterials { get { return new[] { m_Material }; } set { m_Material = value.Length > 0 ? value[0] : null; } }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
 
         public Bounds bounds {

@@ -104,7 +104,11 @@ namespace UnityEngine {
     public class GUILayoutOption {
     }
 
+    public class GUIStyle {
+    }
+
     public class GUISkin {
+        public GUIStyle box { get; set; } = new GUIStyle();
     }
 
     public static class GUI {

@@ -125,6 +125,8 @@ namespace UnityEngine {
         }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
+        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
         public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
@@ -146,6 +148,12 @@ namespace UnityEngine {
 
         public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) {
             Rotate(new Vector3(x, y, z), relativeTo);
+        }
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) {
+            var q = Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
         }
 
         public void LookAt(Vector3 worldPosition) {

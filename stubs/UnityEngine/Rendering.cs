@@ -54,6 +54,7 @@ namespace UnityEngine {
 
         public Bounds bounds {
             get {
+                if (this is LineRenderer line && line.positionCount > 0) return line.PositionBounds();
                 var mesh = GetComponent<MeshFilter>()?.sharedMesh;
                 var local = mesh != null && mesh.vertices.Length > 0 ? mesh.bounds : new Bounds(Vector3.zero, placeholderSize);
                 var b = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
@@ -93,6 +94,13 @@ namespace UnityEngine {
 
         public Vector3 GetPosition(int index) {
             return m_Positions[index];
+        }
+
+        // Stand-in only: a line's bounds hold its points (world space).
+        internal Bounds PositionBounds() {
+            var b = new Bounds(m_Positions[0], Vector3.zero);
+            foreach (var p in m_Positions) b.Encapsulate(p);
+            return b;
         }
     }
 

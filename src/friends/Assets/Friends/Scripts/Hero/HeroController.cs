@@ -228,7 +228,7 @@ namespace Friends.Balloon
                     MeshSet.Play( PuppetAnimator.name, 0 );
                     TimeoutElapsed = 0.0f;
                 }
-                else if( Face.Target != null )
+                else if( Face.IsTargeting )
                 {
                     TimeoutElapsed = 0.0f;
                 }

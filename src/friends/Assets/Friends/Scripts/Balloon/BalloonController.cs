@@ -117,7 +117,8 @@ namespace Friends.Balloon
                         {
                             React( hero => hero.Celebrate() );
                         }
-                        Destroy( gameObject );
+                        enabled = false;
+                        Destroy( gameObject, 1.0f );
                     }
                     break;
                 case BalloonState.Deflating:

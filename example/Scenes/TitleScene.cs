@@ -10,7 +10,7 @@ namespace Friends.Example {
 
         public static void Build() {
             var root = Kit.Make("Title");
-            Kit.Camera("Camera", root.transform, 0f, 0f);
+            Kit.Camera("Camera", root.transform, 0f, 0f, 384f, false);
             Kit.Make("Logo", root, 0f, 100f).Art(600f, 300f);
             root.Add<TitleSceneController>();
             var navigator = Kit.Make("SceneNavigator");

@@ -118,7 +118,7 @@ namespace Friends.Example {
 
             var bird = Kit.Make("Bird", world, -900f, 600f, 25f);
             bird.Art(60f, 40f);
-            bird.Add<TweenToPosition>("duration", 20f, "targetPosition", new Vector3(900f, 650f, 25f));
+            bird.Add<TweenToPosition>("duration", 6f, "targetPosition", new Vector3(900f, 650f, 25f));
         }
 
         // Easter: eggs on the ground and in the sky; a tapped egg bursts and lets out its chick.

@@ -320,7 +320,7 @@ namespace UnityEngine {
         }
 
         internal static void Clear() {
-            foreach (var r in s_Roots.ToArray()) DestroyNow(r);
+            foreach (var r in s_Roots.OrderBy(r => r.m_DontDestroy).ToArray()) DestroyNow(r);
             s_Roots.Clear();
             s_DestroyQueue.Clear();
             s_PendingStart.Clear();

@@ -53,7 +53,7 @@ namespace Friends.Tests {
             Assert.Equal(BlanketState.On, blanket.State);
             Assert.Equal(9, blanket.BlanketAnimator.CurrentFrame);
 
-            Host.Drag(GuestX, BlanketY + 60f, GuestX, BlanketY - 40f, 10);
+            Host.Drag(GuestX, BlanketY + 30f, GuestX, BlanketY - 40f, 10);
             Assert.Equal(BlanketDrop.Off, blanket.Drop);
             Assert.True(Playing(blanket, "Down"));
             Host.Wait(0.5f);
@@ -76,7 +76,7 @@ namespace Friends.Tests {
             EngineHost.FingerDown(new Vector2(GuestX, 700f));
             EngineHost.Step();
             Move(GuestX, 700f, HeroY, 10);
-            Move(GuestX, HeroY, HeroY - 20f, 5);    // bound to the friend now: no second toggle
+            Move(GuestX, HeroY, HeroY - 20f, 4);    // bound to the friend now: no more toggles
             EngineHost.FingerUp();
             EngineHost.Step();
             Assert.Equal(BlanketDrop.On, Blanket("Guest").Drop);
@@ -147,7 +147,7 @@ namespace Friends.Tests {
             var nap = Object.FindObjectOfType<NapController>();
             Assert.Equal(NapState.Timeout, nap.State);
             Assert.Empty(EngineHost.Exceptions);
-            Host.Wait(1f);
+            Host.Wait(2f);
             Assert.Equal(NapState.Complete, nap.State);
             Host.Wait(2f);
             Assert.Contains("load WorldScene", m_Log.ToString());

@@ -124,6 +124,7 @@ namespace UnityEngine {
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+        public static void BeginArea(Rect screenRect, GUIStyle style) { }
     }
 
     // Attributes

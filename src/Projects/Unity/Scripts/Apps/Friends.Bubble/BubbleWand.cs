@@ -981,6 +981,7 @@ namespace Friends.Bubble
 
 			AttachedBubble.BreakOff(velocity) ;
 			Bubble oldAttachedBubble = this.AttachedBubble ;
+			this.ActiveBubbles.Add(oldAttachedBubble) ;
 			this.AttachedBubble = null ;
 			
 			return oldAttachedBubble ;
@@ -992,7 +993,6 @@ namespace Friends.Bubble
 			GameObject bubbleObject = this.BubblePools[this.CurrentColorIndex].Spawn(position) ;
 			var bubble = bubbleObject.GetComponent<Bubble>() ;
 			bubble.Reinitialize(radius, material.color) ;
-			this.ActiveBubbles.Add(bubble) ;
 
 			this.LastBubbleSpawnTime = Time.time ;
 			

@@ -102,6 +102,13 @@ namespace Friends.Tests {
             Assert.True(emitted.Length > pops);
             Assert.All(emitted, e => Assert.Equal(bubble.Color, e.color));
             Assert.Equal(State.Celebrate, HostHero.State);
+
+            var other = Free().OrderByDescending(b => Free().Where(o => o != b).Select(o => (o.Transform.position - b.Transform.position).magnitude).DefaultIfEmpty(9f).Min()).First();
+            p = Screen(other.Transform.position);
+            Host.Tap(p.x, p.y);
+            Assert.False(other.gameObject.activeSelf);
+            Assert.Equal(State.Laugh, HostHero.State);
+            Assert.Equal(State.Laugh, GuestHero.State);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -121,6 +128,86 @@ namespace Friends.Tests {
             Assert.Empty(EngineHost.Exceptions);
             Host.Wait(3f);
             Assert.Contains("load WorldScene", s_Log.ToString());
+        }
+        // The rules the jobs rest on.
+
+        [Fact]
+        public void LoopHeldAtAFriendsMouthMakesThatFriendBlow() {
+            Start();
+            EngineHost.FingerDown(new Vector2(400f, 200f));
+            EngineHost.Step();
+            for (int i = 1; i <= 20; i++) {
+                EngineHost.FingerMove(Vector2.Lerp(new Vector2(400f, 200f), new Vector2(242f, 284f), i / 20f));
+                EngineHost.Step();
+            }
+            Host.Wait(0.4f);
+            Assert.Equal(WandState.Dragging, Wand.State);
+            Host.Wait(0.6f);
+            Assert.Equal(WandState.AutoMoveHost, Wand.State);
+            Assert.Equal(State.PuppetOtherCharacter, GuestHero.State);
+            EngineHost.FingerUp();
+            Host.Wait(1f);
+            Assert.Equal(State.Blow, HostHero.State);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ABubbleOnTheTableOrOffScreenPopsWithoutAReaction() {
+            Start();
+            Host.Drag(300f, 300f, 700f, 400f);
+            Host.Wait(0.6f);
+            var free = Free();
+            free[0].Transform.position = new Vector3(0f, -3f, free[0].Transform.position.z);
+            free[1].Transform.position = new Vector3(0f, 10f, free[1].Transform.position.z);
+            Host.Wait(0.1f);
+            Assert.False(free[0].gameObject.activeSelf);
+            Assert.False(free[1].gameObject.activeSelf);
+            Assert.True(free.Skip(2).All(b => b.gameObject.activeSelf));
+            Assert.True(Played("Pop"));
+            Assert.Equal(State.PuppetBubble, HostHero.State);
+            Assert.Equal(State.PuppetBubble, GuestHero.State);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AWandLetGoBelowTheScreenIsThrownBackToItsBucket() {
+            Start();
+            EngineHost.FingerDown(new Vector2(600f, 300f));
+            EngineHost.Step();
+            EngineHost.FingerMove(new Vector2(800f, -250f));
+            Host.Wait(1f);
+            EngineHost.FingerUp();
+            Host.Wait(0.5f);
+            Assert.Equal(WandState.ReturningToTable, Wand.State);
+            Host.Wait(4f);
+            Assert.Equal(WandState.WaitingInBucket, Wand.State);
+            Assert.Equal(Wand.transform.parent.position, Wand.transform.position);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ATouchDuringGoodbyeBringsThePlayBack() {
+            Start();
+            Host.Tap(700f, 500f);
+            Host.Wait(5.2f);
+            Assert.Equal(BubbleSceneController.BubbleSceneControllerState.Exiting, BubbleSceneController.Current.State);
+            EngineHost.FingerDown(new Vector2(300f, 600f));
+            Host.Wait(0.2f);
+            Assert.Equal(BubbleSceneController.BubbleSceneControllerState.Playing, BubbleSceneController.Current.State);
+            Assert.Equal(WandState.Dragging, Wand.State);
+            Assert.NotEqual(State.Goodbye, GuestHero.State);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void FriendsLeftIdleWithNoBubblesWatchTheWand() {
+            Start();
+            Host.Wait(4.5f);
+            Assert.Equal(State.Idle, HostHero.State);
+            Host.Wait(1f);
+            Assert.Equal(State.PuppetWand, HostHero.State);
+            Assert.Equal(State.PuppetWand, GuestHero.State);
+            Assert.Equal(Wand.LoopCenter, HostHero.Face.Target);
         }
     }
 }

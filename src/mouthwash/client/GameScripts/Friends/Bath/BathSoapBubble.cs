@@ -35,7 +35,7 @@ namespace Friends.Bath {
 
         public float RadiusSquared {
             get {
-                return m_RadiusSquared;
+                return Radius * Radius;
             }
         }
 

@@ -11,7 +11,6 @@ namespace Friends.Example {
 
         public static void Build() {
             Common.Curtain();
-            Kit.Make("TouchDispatcher").Add<TouchDispatcher>();
             var root = Kit.Make("Balloon");
             var camera = Kit.Camera("Main Camera", root.transform, 0f, 0f);
             Common.HomeButton(camera, false, "WorldScene");

@@ -11,7 +11,6 @@ namespace Friends.Example {
         static readonly string[] Friends = { "jack", "jinja", "robin", "rosy", "harvey" };
 
         public static void Build() {
-            Kit.Make("TouchDispatcher").Add<TouchDispatcher>();
             Common.Curtain();
 
             var bath = Kit.Make("Bath");

@@ -14,7 +14,6 @@ namespace Friends.Example {
         static readonly string[] Looping = { "Idle", "Puppet", "BlowHold", "GoodbyeLoop" };
 
         public static void Build() {
-            Kit.Make("TouchDispatcher").Add<TouchDispatcher>();
             Common.Curtain();
 
             // Prefabs: one bubble per colour, and the pop.

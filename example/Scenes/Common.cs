@@ -8,8 +8,17 @@ namespace Friends.Example {
     public static class Common {
         static readonly string[] Colours = { "pink", "purple", "orange", "yellow", "teal" };
 
+        // The roots that live across scenes (a second copy removes itself), as the title holds them;
+        // every scene with a curtain holds them too, so that it can be started directly.
+        public static GameObject Persistent() {
+            Kit.Make("TouchDispatcher").Add<TouchDispatcher>();
+            Kit.Make("AudioManager").Add<SagoAudio.AudioManager>();
+            return Kit.Make("SceneNavigator").Add<SagoNavigation.SceneNavigator>().gameObject;
+        }
+
         // The curtain: a door that closes in the host's colour, loads the next scene and opens.
         public static CurtainCallToScene Curtain() {
+            Persistent();
             var root = Kit.Make("Curtain", (Transform)null, 0f, 0f, -100f);
             var door = Kit.Make("Door", root);
             door.Animator();

@@ -11,7 +11,6 @@ namespace Friends.Example {
         static readonly string[] Heroes = { "jack", "jinja", "robin", "rosy", "harvey" };
 
         public static void Build() {
-            Kit.Make("TouchDispatcher").Add<TouchDispatcher>();
             Common.Curtain();
             var root = Kit.Make("Nap");
             root.Add<NapController>();

@@ -1,7 +1,4 @@
 // Scene "Title": the title and the roots that live across scenes.
-using SagoAudio;
-using SagoNavigation;
-using SagoTouch;
 using UnityEngine;
 
 namespace Friends.Example {
@@ -13,11 +10,7 @@ namespace Friends.Example {
             Kit.Camera("Camera", root.transform, 0f, 0f, 384f, false);
             Kit.Make("Logo", root, 0f, 100f).Art(600f, 300f);
             root.Add<TitleSceneController>();
-            var navigator = Kit.Make("SceneNavigator");
-            navigator.Add<SceneNavigator>();
-            navigator.Add<BootstrapLayerFix>();
-            Kit.Make("TouchDispatcher").Add<TouchDispatcher>();
-            Kit.Make("AudioManager").Add<AudioManager>();
+            Common.Persistent().AddComponent<BootstrapLayerFix>();
         }
     }
 }

@@ -10,6 +10,7 @@ namespace Friends.Example {
             Kit.Camera("Camera", root.transform, 0f, 0f, 384f, false);
             Kit.Make("Logo", root, 0f, 100f).Art(600f, 300f);
             root.Add<TitleSceneController>();
+            root.Add<BackButtonListener>("quitOnBack", true);
             Common.Persistent().AddComponent<BootstrapLayerFix>();
         }
     }

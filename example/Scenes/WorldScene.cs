@@ -59,6 +59,8 @@ namespace Friends.Example {
             var slot = Kit.Make("Slot_" + owner, world, x);
             var house = Kit.Make("House", slot, 0f, 100f, 1f);
             house.Art(400f, 300f);
+            house.Add<TouchArea>("Camera", camera, "UseRendererBounds", true, "Priority", 15);
+            house.Add<TouchAreaObserver>();
             house.Add<CharacterHouse>("ownerName", owner, "HeroOffset", 100f);
 
             var window = Kit.Make("Window", house, -90f, 40f);
@@ -67,8 +69,7 @@ namespace Friends.Example {
             window.Animator(windowAnims[0]);
             window.Add<HouseWindowAnimationController>("windowAnimations", windowAnims);
 
-            var door = Kit.Make("Door", house, 80f, -60f);
-            var host = Kit.Make("Host", door);
+            var host = Kit.Make("Door", house, 80f, -60f);
             host.Art(100f, 180f);
             var closed = Kit.Anim(owner + "_door_closed");
             host.Animator(closed);

@@ -225,6 +225,7 @@ public class ActivityItem : MonoBehaviour
     {
         TouchArea.enabled = true;
         ItemController.AllItems.Add(this);
+        ItemController.UpdateItemTouchPriorities();
         RestDepth = Position.z;
     }
 

@@ -68,7 +68,7 @@ namespace Friends.Example {
             Element(animators, name + "_", "Idle", 1f, 1f, -1);
             Element(animators, name + "_", "Open", 1.4f, 1.4f, 0, 30);
             Element(animators, name + "_", "OpenFx", 2f, 2f, 0, 30);
-            Element(animators, name + "_", "Sparkle", 1.2f, 1.2f, -1);
+            Element(animators, name + "_", "Sparkle", 1.2f, 0.8f, -1);
             var toys = Kit.Make("Toys", animators);
             foreach (var toy in Toys) Element(toys, "toy_", toy, 0.8f, 0.8f, -1);
             Kit.Sounds(toys.transform, "GrabWrapped", "GrabUnwrapped");

@@ -33,10 +33,12 @@ namespace Friends.Example {
             Gift(gifts, "GiftRed");
             Gift(gifts, "GiftBlue");
 
+            // Last, so that the friends are chosen before it looks them up.
             root.Add<SceneController>();
         }
 
-        // One side: the five friends (only the host's or guest's stays active), each with its animations and a tracking face.
+        // One side: the five friends (only the host's or guest's stays active), each with its animations and a tracking face;
+        // 300 pixels wide, so that a gift thrown from the middle (it rests ~7% short on the table) still stops in the middle tenth that opens it.
         static void Side(GameObject root, string name, ActivateChildByHeroName.HeroTypes type, float x) {
             var parent = Kit.Make(name, root, x, -0.2f);
             parent.Add<ActivateChildByHeroName>("HeroType", type);

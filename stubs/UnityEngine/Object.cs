@@ -103,7 +103,10 @@ namespace UnityEngine {
                 foreach (var c in go.m_Components)
                     if (type.IsInstanceOfType(c) && !c.m_Destroyed) found.Add(c);
             }
-            return found.ToArray();
+            // An array of the type asked for, as Unity's is (callers cast it with 'as T[]').
+            var result = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(result);
+            return result;
         }
     }
 

@@ -5,6 +5,7 @@ namespace Friends.Birdhouse
 		Unknown,
 		Idle,
 		Drive,
-		Complete
+		Complete,
+		Inactive
 	}
 }

@@ -59,7 +59,7 @@ namespace Friends.Example {
             var slot = Kit.Make("Slot_" + owner, world, x);
             var house = Kit.Make("House", slot, 0f, 100f, 1f);
             house.Art(400f, 300f);
-            house.Add<TouchArea>("Camera", camera, "UseRendererBounds", true, "Priority", 15);
+            house.Add<TouchArea>("Camera", camera, "UseRendererBounds", false, "Center", new Vector3(80f, -60f, 0f), "Extents", new Vector3(60f, 90f, 1f), "Priority", 15);
             house.Add<TouchAreaObserver>();
             house.Add<CharacterHouse>("ownerName", owner, "HeroOffset", 100f);
 

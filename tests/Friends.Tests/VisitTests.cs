@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 namespace Friends.Tests {
-    // Visiting a friend: jack chosen from the sky lands at x -400; robin's house is at x 0 (screen 700,420 after the fall).
+    // Visiting a friend: jack chosen from the sky lands at x -400; robin's door is at screen 806,298 after the fall.
     public class VisitTests {
         static readonly StringWriter Log = new StringWriter();
 
@@ -23,7 +23,7 @@ namespace Friends.Tests {
         [Fact]
         public void TapOnAHouseWalksToTheDoorWhereTheHostWavesThenTheCurtainLeadsIntoTheActivity() {
             OnTheStreetAsJack();
-            Host.Tap(700f, 420f);
+            Host.Tap(806f, 298f);
             Host.Wait(0.5f);
 
             var door = GameObject.Find("World/Slot_robin/House/Door").GetComponent<HouseDoorAnimatorController>();

@@ -926,7 +926,7 @@ public class DressupDoll : ActivityItem
             var max = (UnityEngine.Vector2)Transform.InverseTransformPoint(bounds.max);
 
             bounds.center = center;
-            bounds.max = max - center;
+            bounds.extents = max - center;
             return bounds;
         }
     }

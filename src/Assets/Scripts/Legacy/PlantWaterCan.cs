@@ -302,6 +302,7 @@ public class PlantWaterCan : MonoBehaviour {
 	private Vector3 Bottom {
 		get {
 			float oldRotation = Rotation;
+			Rotation = 0;
 			Bounds bounds = Bounds;
 			Rotation = oldRotation;
 			return bounds.center + bounds.extents.y * Vector3.down;

@@ -22,6 +22,7 @@ namespace UnityEngine {
             var pos = position;
             var rot = rotation;
             var scale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
             bool wasRoot = m_Parent == null;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
             m_Parent = p;
@@ -33,6 +34,7 @@ namespace UnityEngine {
                 rotation = rot;
                 position = pos;
             }
+            Engine.ActiveChanged(gameObject, wasActive);
         }
 
         static float Div(float a, float b) {

@@ -23,6 +23,7 @@ namespace UnityEngine {
             var rot = rotation;
             var scale = lossyScale;
             bool wasRoot = m_Parent == null;
+            bool wasActive = gameObject.activeInHierarchy;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
             m_Parent = p;
             if (p != null) p.m_Children.Add(this);
@@ -33,6 +34,7 @@ namespace UnityEngine {
                 rotation = rot;
                 position = pos;
             }
+            Engine.ActiveChanged(gameObject, wasActive);
         }
 
         static float Div(float a, float b) {

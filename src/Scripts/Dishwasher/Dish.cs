@@ -1,9 +1,8 @@
-// Dish: written for the port (missing from the first commit); a dish covered in DishSud children that rises from the sink, is washed clean and is dried.
+// Dish: written for the port (missing from the first commit); a dish covered in DishSud children that rises from the sink when it is activated, is washed clean and is dried.
 using UnityEngine;
 
 public class Dish : MonoBehaviour {
     public enum States {
-        InSink,
         Rise,
         Dirty,
         Clean,
@@ -53,13 +52,10 @@ public class Dish : MonoBehaviour {
         get { return SinkSuds.Bounds.max.y; }
     }
 
-    public void Rise() {
-        State = States.Rise;
-    }
-
     private void Awake() {
         WashPosition = Position;
         Position = WashPosition + (Bounds.max.y - WaterLine) * Vector3.down;
+        State = States.Rise;
     }
 
     private void Update() {

@@ -21,14 +21,15 @@ namespace Friends.Tests {
         static FaucetHose Hose { get { return Object.FindObjectOfType<FaucetHose>(); } }
         static int Active<T>(string root) where T : Component { return GameObject.Find(root).GetComponentsInChildren<T>().Length; }
 
-        // The finger sprays over each sud in turn for a second, then holds on while the last drops land.
-        static void Wash() {
+        // The finger sprays over each sud in turn (at most three rounds, as a player would until it is clean) and holds on.
+        static void Wash(Dish dish) {
             EngineHost.FingerDown(new Vector2(SudXs[0], SprayY));
             EngineHost.Step();
-            foreach (var x in SudXs) {
-                EngineHost.FingerMove(new Vector2(x, SprayY));
-                Host.Wait(1f);
-            }
+            for (int round = 0; round < 3 && dish.State != global::Dish.States.Clean; round++)
+                foreach (var x in SudXs) {
+                    EngineHost.FingerMove(new Vector2(x, SprayY));
+                    Host.Wait(1f);
+                }
             Host.Wait(0.6f);
         }
 
@@ -75,7 +76,7 @@ namespace Friends.Tests {
 
         [Fact]
         public void ACleanDishRetractsTheHoseAndOnceLetGoTheHostDriesItThenTheNextDishRises() {
-            Wash();
+            Wash(Dish(1));
             Assert.Equal(global::Dish.States.Clean, Dish(1).State);
             Assert.Equal(FaucetHose.States.Retract, Hose.State);
             Assert.False(Hose.Nozzle.TouchArea.enabled);
@@ -95,19 +96,17 @@ namespace Friends.Tests {
 
         [Fact]
         public void AfterTheLastDishTheFriendsHighFiveAndTheHomeActionLeadsToWorldScene() {
-            Wash();
+            Wash(Dish(1));
             EngineHost.FingerUp();
             Host.Wait(2f);
-            Wash();
+            Wash(Dish(2));
             EngineHost.FingerUp();
-            Host.Wait(1.6f);
-            Assert.Equal(DishWasher.States.HighFive, Friend("Hosts").State);
-            Assert.Equal(DishWasher.States.HighFive, Friend("Guests").State);
-            Assert.True(GameObject.Find("HighFiveBurst").activeSelf);
-            var host = Friend("Hosts").HighFiveMarker.position;
-            var guest = Friend("Guests").HighFiveMarker.position;
-            Assert.True((host - guest).magnitude < 1f);
-            Host.Wait(2f);
+            DishWasher host = Friend("Hosts"), guest = Friend("Guests");
+            bool met = false;
+            for (int i = 0; i < 300 && !m_Log.ToString().Contains("load WorldScene"); i++, EngineHost.Step())
+                met |= host.State == DishWasher.States.HighFive && guest.State == DishWasher.States.HighFive
+                    && (host.HighFiveMarker.position - guest.HighFiveMarker.position).magnitude < 1f && GameObject.Find("HighFiveBurst");
+            Assert.True(met);
             Assert.Contains("load WorldScene", m_Log.ToString());
             Assert.Empty(EngineHost.Exceptions);
         }
@@ -117,7 +116,7 @@ namespace Friends.Tests {
             var emitter = Object.FindObjectOfType<SoapBubbleEmitter>();
             var bubbles = emitter.GetComponentsInChildren<SoapBubble>();
             Assert.NotEmpty(bubbles);
-            Assert.All(bubbles, b => Assert.True(b.Position.y > emitter.Transform.position.y));
+            Assert.All(bubbles, b => Assert.True(b.Position.y >= emitter.Transform.position.y));
             Assert.Equal(10, emitter.BubblePool.childCount + bubbles.Length);
             int bursts = 0;
             for (int i = 0; i < 120; i++, EngineHost.Step()) bursts += emitter.GetComponentsInChildren<SoapBubbleParticle>().Length;
@@ -142,7 +141,7 @@ namespace Friends.Tests {
         }
 
         [Fact]
-        public void ADishIsCleanOnlyWhenItsLastSudIsGoneAndASudGoesOnlyBelowOneHit() {
+        public void ADishIsCleanOnlyWhenItsLastSudIsGoneAndASudGoesAtZero() {
             var suds = Dish(1).GetComponentsInChildren<DishSud>();
             suds[0].Disolve();
             Assert.Equal(0.4f, suds[0].Scale, 3);

@@ -32,7 +32,7 @@ public class DishSud : MonoBehaviour {
         Scale = Mathf.Max(0f, Scale - ScalePerDrop);
         SinkSuds.DripParticleFromDishSud(this);
         
-        if (Scale < ScalePerDrop) {
+        if (Scale < 0.5f * ScalePerDrop) {
             gameObject.SetActive(false);
         }
     }

@@ -24,6 +24,7 @@ namespace UnityEngine {
             var scale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             bool wasRoot = m_Parent == null;
+            bool wasActive = gameObject.activeInHierarchy;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
             m_Parent = p;
             if (p != null) p.m_Children.Add(this);

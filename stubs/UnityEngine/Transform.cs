@@ -22,7 +22,6 @@ namespace UnityEngine {
             var pos = position;
             var rot = rotation;
             var scale = lossyScale;
-            bool wasActive = gameObject.activeInHierarchy;
             bool wasRoot = m_Parent == null;
             bool wasActive = gameObject.activeInHierarchy;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);

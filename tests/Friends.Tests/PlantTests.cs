@@ -101,10 +101,8 @@ namespace Friends.Tests {
             Assert.Equal(PlantWatcher.States.Look, rosy.State);
             Assert.True(rosy.Face.Enabled);
             Assert.True(eye.position.x > restX + 3f);
-            Assert.All(new[] { "LeftEye", "RightEye" }, e => {
-                var blink = rosy.Face.transform.Find(e).GetComponent<MeshAnimator>();
-                Assert.True(blink.IsPlaying || blink.IsComplete);
-            });
+            var blinks = new[] { "LeftEye", "RightEye" }.Select(e => rosy.Face.transform.Find(e).GetComponent<MeshAnimator>()).ToArray();
+            StepUntil(() => blinks.All(b => b.IsPlaying), 200);    // both eyes blink together within the longest interval
         }
 
         [Fact]

@@ -15,9 +15,7 @@ namespace Friends.Example {
 
             var bath = Kit.Make("Bath");
             var camera = Kit.Camera("Main Camera", bath.transform, 0f, 0f, 3.84f);
-            var home = Common.HomeButton(camera, false, "WorldScene").transform;
-            home.localPosition = new Vector3(-4.4f, 3f, 10f);
-            home.localScale = Vector3.one * 0.01f;
+            Common.HomeButton(camera, false, "WorldScene");
 
             Bathers(bath, "Guests", ActivateChildByHeroName.HeroTypes.Guest, -1.6f);
             Bathers(bath, "Hosts", ActivateChildByHeroName.HeroTypes.Host, 1.6f);

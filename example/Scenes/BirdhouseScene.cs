@@ -14,9 +14,7 @@ namespace Friends.Example {
 
             var root = Kit.Make("Birdhouse");
             var camera = Kit.Camera("Main Camera", root.transform, 0f, 0f, 1.5f);
-            var home = Common.HomeButton(camera, false, "WorldScene").transform;
-            home.localPosition = new Vector3(-1.72f, 1.17f, 10f);
-            home.localScale = Vector3.one / 256f;
+            Common.HomeButton(camera, false, "WorldScene");
 
             Heroes(root, "Guests", ActivateChildByHeroName.HeroTypes.Guest, -1.3f);
             Heroes(root, "Hosts", ActivateChildByHeroName.HeroTypes.Host, 1.3f);

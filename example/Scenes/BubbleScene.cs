@@ -35,9 +35,7 @@ namespace Friends.Example {
             Kit.Set(controller, "m_OffscreenMinY", -5f);
             Kit.Set(controller, "m_DefaultAutoMoveTarget", Kit.Make("AutoMoveTarget", root, 0f, 0f));
             var camera = Kit.Camera("Main Camera", root.transform, 0f, 0f, 3.84f);
-            var home = Common.HomeButton(camera, false, "WorldScene").transform;
-            home.localPosition = new Vector3(-4.4f, 3f, 10f);
-            home.localScale = Vector3.one * 0.01f;
+            Common.HomeButton(camera, false, "WorldScene");
             Kit.Make("Table", root, 0f, -3.3f).Art(4f, 1.2f);
 
             // The wand rests in its bucket on the table.

@@ -30,7 +30,9 @@ namespace Friends.Example {
 
         // The home button, in a corner of the camera's view.
         public static HomeButtonBehaviour HomeButton(Camera camera, bool resetHostGuest, string nextScene) {
-            var go = Kit.Make("HomeButton", camera.transform, -440f, 300f, 10f);
+            float unit = camera.orthographicSize / 384f;    // world units per pixel
+            var go = Kit.Make("HomeButton", camera.transform, -440f * unit, 300f * unit, 10f);
+            go.transform.localScale = Vector3.one * unit;
             var behaviour = go.Add<HomeButtonBehaviour>("resetHostGuest", resetHostGuest, "nextScene", nextScene);
             go.Add<BackButtonListener>();
             var button = Kit.Make("HomeButtonFriends", go);

@@ -14,9 +14,7 @@ namespace Friends.Example {
             Common.Curtain();
             var root = Kit.Make("Gift");
             var camera = Kit.Camera("Main Camera", root.transform, 0f, 0f, 3.84f);
-            var home = Common.HomeButton(camera, false, "WorldScene").transform;
-            home.localPosition = new Vector3(-4.4f, 3f, 10f);
-            home.localScale = Vector3.one * 0.01f;
+            Common.HomeButton(camera, false, "WorldScene");
 
             Side(root, "Guests", ActivateChildByHeroName.HeroTypes.Guest, -1.8f);
             Side(root, "Hosts", ActivateChildByHeroName.HeroTypes.Host, 1.8f);

@@ -15,9 +15,7 @@ namespace Friends.Example {
             var root = Kit.Make("Nap");
             root.Add<NapController>();
             var camera = Kit.Camera("Main Camera", root.transform, 0f, 0f, 3.84f);
-            var home = Common.HomeButton(camera, false, "WorldScene").transform;
-            home.localPosition = new Vector3(-4.4f, 3f, 10f);
-            home.localScale = Vector3.one * 0.01f;
+            Common.HomeButton(camera, false, "WorldScene");
 
             Side(root, "Guests", "GuestBlankets", -2.5f);
             Side(root, "Hosts", "HostBlankets", 2.5f);

@@ -13,9 +13,7 @@ namespace Friends.Example {
             Common.Curtain();
             var root = Kit.Make("Train");
             var camera = Kit.Camera("Main Camera", root.transform, 0f, 0f, 1.92f);
-            var home = Common.HomeButton(camera, false, "WorldScene").transform;
-            home.localPosition = new Vector3(-2.2f, 1.5f, 10f);
-            home.localScale = Vector3.one * 0.005f;
+            Common.HomeButton(camera, false, "WorldScene");
 
             // The track: the table the engine, cars and balls rest on.
             var track = Kit.Make("Track", root, 0f, TrackY, 2f);

@@ -11,10 +11,7 @@ namespace UnityEngine {
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; }
 
         public float time {
             get { return isPlaying ? Time.time - m_StartedAt : 0f; }
@@ -36,17 +33,9 @@ namespace UnityEngine {
             m_StartedAt = Time.time + delay;
         }
 
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) {
-            if (oneShot != null && clip == null) clip = oneShot;
-            Play();
-        }
-
         public void Stop() {
             m_Playing = false;
         }
 
-        public void Pause() {
-            m_Playing = false;
-        }
     }
 }

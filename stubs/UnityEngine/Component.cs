@@ -54,8 +54,6 @@ namespace UnityEngine {
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
         internal readonly List<Engine.PendingInvoke> m_Invokes = new List<Engine.PendingInvoke>();
 
-        public bool useGUILayout { get; set; }
-
         // Coroutines
         public Coroutine StartCoroutine(IEnumerator routine) {
             var c = new Coroutine(this, routine);
@@ -90,11 +88,7 @@ namespace UnityEngine {
 
         // Invoke
         public void Invoke(string methodName, float time) {
-            m_Invokes.Add(new Engine.PendingInvoke { Name = methodName, At = Time.time + time, Repeat = -1 });
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) {
-            m_Invokes.Add(new Engine.PendingInvoke { Name = methodName, At = Time.time + time, Repeat = repeatRate });
+            m_Invokes.Add(new Engine.PendingInvoke { Name = methodName, At = Time.time + time });
         }
 
         public void CancelInvoke() {
@@ -103,14 +97,6 @@ namespace UnityEngine {
 
         public void CancelInvoke(string methodName) {
             m_Invokes.RemoveAll(i => i.Name == methodName);
-        }
-
-        public bool IsInvoking(string methodName) {
-            return m_Invokes.Exists(i => i.Name == methodName);
-        }
-
-        public static void print(object message) {
-            Debug.Log(message);
         }
     }
 }

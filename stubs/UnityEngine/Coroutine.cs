@@ -28,7 +28,6 @@ namespace UnityEngine {
         internal string m_Scene;
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public sealed class Coroutine : YieldInstruction {

@@ -10,7 +10,6 @@ namespace UnityEngine {
         internal class PendingInvoke {
             public string Name;
             public float At;
-            public float Repeat;
         }
 
         static readonly List<GameObject> s_Roots = new List<GameObject>();
@@ -301,8 +300,7 @@ namespace UnityEngine {
             foreach (var mb in Running()) {
                 foreach (var inv in mb.m_Invokes.ToArray()) {
                     if (inv.At > Time.time + 1e-4f || !mb.m_Invokes.Contains(inv)) continue;
-                    if (inv.Repeat < 0) mb.m_Invokes.Remove(inv);
-                    else inv.At += inv.Repeat;
+                    mb.m_Invokes.Remove(inv);
                     Invoke(mb, inv.Name);
                 }
                 foreach (var co in mb.m_Coroutines.ToArray()) {

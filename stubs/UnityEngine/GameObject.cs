@@ -152,12 +152,5 @@ namespace UnityEngine {
             return Engine.AllGameObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         }
 
-        public static GameObject FindGameObjectWithTag(string tag) {
-            return FindWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) {
-            return Engine.AllGameObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-        }
     }
 }

@@ -28,14 +28,9 @@ namespace UnityEngine {
         static Touch[] s_Touches = new Touch[0];
         static Vector3 s_MousePosition;
 
-        public static bool multiTouchEnabled { get; set; } = true;
         public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
         public static int touchCount { get { return s_Touches.Length; } }
         public static Vector3 mousePosition { get { return s_MousePosition; } }
-
-        public static Touch GetTouch(int index) {
-            return s_Touches[index];
-        }
 
         public static bool GetMouseButton(int button) {
             return button == 0 && s_Touches.Length > 0 && s_Touches[0].phase != TouchPhase.Ended && s_Touches[0].phase != TouchPhase.Canceled;
@@ -43,10 +38,6 @@ namespace UnityEngine {
 
         public static bool GetMouseButtonDown(int button) {
             return button == 0 && s_Touches.Length > 0 && s_Touches[0].phase == TouchPhase.Began;
-        }
-
-        public static bool GetMouseButtonUp(int button) {
-            return button == 0 && s_Touches.Length > 0 && s_Touches[0].phase == TouchPhase.Ended;
         }
 
         public static bool GetKeyDown(KeyCode key) {

@@ -11,10 +11,6 @@ namespace UnityEngine {
 
         public string name { get; set; }
 
-        public int GetInstanceID() {
-            return m_Id;
-        }
-
         public static implicit operator bool(Object o) {
             return !ReferenceEquals(o, null) && !o.m_Destroyed;
         }

@@ -127,10 +127,6 @@ namespace UnityEngine {
             return velocity + new Vector2(-w * r.y, w * r.x);
         }
 
-        public void MovePosition(Vector2 p) {
-            position = p;
-        }
-
         internal void Integrate(float dt) {
             if (isKinematic) return;
             velocity += Physics2D.gravity * gravityScale * dt;
@@ -152,10 +148,6 @@ namespace UnityEngine {
 
         public static Collider2D OverlapPoint(Vector2 point) {
             return All().FirstOrDefault(c => c.OverlapPoint(point));
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point) {
-            return All().Where(c => c.OverlapPoint(point)).ToArray();
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) {

@@ -103,24 +103,6 @@ namespace UnityEngine {
             return new Quaternion((z.x + x.z) / t, (z.y + y.z) / t, 0.25f * t, (x.y - y.x) / t);
         }
 
-        public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
-            Vector3 a = from.normalized;
-            Vector3 b = to.normalized;
-            float d = Vector3.Dot(a, b);
-            if (d < -0.999999f) {
-                Vector3 axis = Cross(Vector3.right, a);
-                if (axis.sqrMagnitude < 1e-6f) {
-                    axis = Cross(Vector3.up, a);
-                }
-                axis = axis.normalized;
-                return new Quaternion(axis.x, axis.y, axis.z, 0f);
-            }
-            Vector3 c = Cross(a, b);
-            Quaternion q = new Quaternion(c.x, c.y, c.z, 1f + d);
-            float n = (float)Math.Sqrt(Dot(q, q));
-            return n > 0f ? new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n) : identity;
-        }
-
         static Vector3 Cross(Vector3 a, Vector3 b) {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }

@@ -16,8 +16,6 @@ namespace UnityEngine {
     public class Mesh : Object {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
         public void Optimize() { }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
@@ -45,8 +43,6 @@ namespace UnityEngine {
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; } }
         public Material material { get { return m_Material ?? (m_Material = new Material()); } set { m_Material = value; } }
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; }
         public bool receiveShadows { get; set; }
         public bool useLightProbes { get; set; }
         public Material[] sharedMaterials { get { return new[] { m_Material }; } set { m_Material = value.Length > 0 ? value[0] : null; } }
@@ -80,7 +76,6 @@ namespace UnityEngine {
 
     public class LineRenderer : Renderer {
         readonly List<Vector3> m_Positions = new List<Vector3>();
-        public bool useWorldSpace { get; set; } = true;
         public int positionCount { get { return m_Positions.Count; } set { SetVertexCount(value); } }
 
         public void SetVertexCount(int count) {
@@ -92,10 +87,6 @@ namespace UnityEngine {
             m_Positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index) {
-            return m_Positions[index];
-        }
-
         // Stand-in only: a line's bounds hold its points (world space).
         internal Bounds PositionBounds() {
             var b = new Bounds(m_Positions[0], Vector3.zero);
@@ -105,10 +96,8 @@ namespace UnityEngine {
     }
 
     public class Camera : Behaviour {
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 384f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         public static Camera main {
@@ -134,10 +123,6 @@ namespace UnityEngine {
         public Vector3 WorldToViewportPoint(Vector3 p) {
             var s = WorldToScreenPoint(p);
             return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 p) {
-            return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
         }
 
         public Ray ScreenPointToRay(Vector3 p) {

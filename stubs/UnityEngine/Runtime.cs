@@ -9,25 +9,17 @@ namespace UnityEngine {
         public static float fixedDeltaTime { get { return 1f / 60f; } }
         public static float time { get { return (float)(s_Frame / 60.0); } }
         public static float fixedTime { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float realtimeSinceStartup { get { return time; } }
         public static int frameCount { get { return s_Frame; } }
-        public static float timeScale { get; set; } = 1f;
     }
 
     public static class Screen {
         public static int width { get { return 1024; } }
         public static int height { get { return 768; } }
-        public static float dpi { get { return 132f; } }
     }
-
-    public enum RuntimePlatform { OSXEditor, IPhonePlayer, Android, LinuxPlayer }
 
     public static class Application {
         public static int targetFrameRate { get; set; }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
         public static void Quit() {
             EngineHost.HasQuit = true;
@@ -75,9 +67,6 @@ namespace UnityEngine {
         static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
         public static string GetString(string key, string defaultValue = "") { return s_Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { s_Values[key] = value; }
-        public static int GetInt(string key, int defaultValue = 0) { return s_Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
-        public static void SetInt(string key, int value) { s_Values[key] = value; }
-        public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
         public static void DeleteAll() { s_Values.Clear(); }
         public static void Save() { }
     }

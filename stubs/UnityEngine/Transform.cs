@@ -53,21 +53,6 @@ namespace UnityEngine {
         public Transform GetChild(int index) { return m_Children[index]; }
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
-        public int GetSiblingIndex() {
-            return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
-        }
-
-        public void SetAsFirstSibling() {
-            if (m_Parent == null) return;
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(0, this);
-        }
-
-        public bool IsChildOf(Transform p) {
-            for (var t = this; t != null; t = t.m_Parent) if (t == p) return true;
-            return false;
-        }
-
         public Transform Find(string path) {
             var t = this;
             foreach (var part in path.Split('/')) {
@@ -77,10 +62,6 @@ namespace UnityEngine {
                 t = next;
             }
             return t;
-        }
-
-        public Transform FindChild(string path) {
-            return Find(path);
         }
 
         // Local pose
@@ -129,9 +110,6 @@ namespace UnityEngine {
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
-        public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
 
         // Moves
         public void Translate(Vector3 t, Space relativeTo = Space.Self) {

@@ -50,7 +50,9 @@ namespace Friends.Example {
             music.Sound("WorldMusic", 120f).volume = 1f;
             Common.Defaults(music.Add<WorldMusicController>());
             var ambience = Kit.Make("Ambience", world);
-            ambience.Sound("Birds", 60f).loop = true;
+            var birds = ambience.Sound("Birds", 60f);
+            birds.loop = true;
+            birds.Play(); // in Unity the scene's source plays on awake
             ambience.Add<AdjustAmbientVolumeBasedOnCameraAltitude>("MaxY", 520f, "VolumeAtMaxY", 0.2f, "GroundY", 126f, "VolumeAtGroundY", 1f);
         }
 

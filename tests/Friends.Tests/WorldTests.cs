@@ -39,6 +39,23 @@ namespace Friends.Tests {
         static WalkingCharacterAnimatorController Sprite { get { return Hero.GetComponentInChildren<WalkingCharacterAnimatorController>(); } }
         static Vector3 CameraPos { get { return Camera.main.transform.position; } }
 
+        static string HeroState { get { return Host.Dump().Split('\n').First(l => l.StartsWith("World/WalkingHero ")).Split('=')[1].Trim(); } }
+
+        // The walk's frames played per engine frame while a finger holds at screen x.
+        static float WalkRate(float x) {
+            var ma = Sprite.GetComponent<SagoEngine.MeshAnimator>();
+            EngineHost.FingerDown(new Vector2(x, 258f));
+            int frames = 0, steps = 0, last = ma.CurrentFrame;
+            for (int i = 0; i < 60; i++) {
+                EngineHost.Step();
+                if (Sprite.State == State.Walk_Right) { frames += (ma.CurrentFrame - last + 12) % 12; steps++; }
+                last = ma.CurrentFrame;
+            }
+            EngineHost.FingerUp();
+            Host.Wait(2f);
+            return (float)frames / steps;
+        }
+
         static void NoErrors() {
             Assert.Empty(EngineHost.Exceptions);
             Assert.DoesNotContain("no receiver", Log.ToString());
@@ -113,7 +130,7 @@ namespace Friends.Tests {
             var squished = Frames(240, () => seat.GetComponent<TweenSquish>().enabled);
 
             Assert.Equal(new[] { false, true, false }, squished.ToArray());
-            Assert.Equal("wait_for_respawn", Host.Dump().Split('\n').First(l => l.StartsWith("World/WalkingHero ")).Split('=')[1].Trim());
+            Assert.Equal("wait_for_respawn", HeroState);
             Assert.False(Hero.IsVisible());
             Assert.Equal("guest", HostGuestActivities.guestName);
             Host.Wait(3f);
@@ -129,6 +146,15 @@ namespace Friends.Tests {
             Assert.NotNull(Go("World/Slot_jack/House"));
             Assert.Null(Go("World/Slot_rosy/House"));
             Assert.Equal("rosy", Hero.heroName);
+            NoErrors();
+        }
+
+        [Fact]
+        public void AFastWalkPlaysItsFramesFasterThanASlowOne() {
+            StartWorld();
+            ChooseJack();
+            float slow = WalkRate(600f), fast = WalkRate(1000f);
+            Assert.True(fast > slow * 1.5f);
             NoErrors();
         }
 
@@ -204,6 +230,21 @@ namespace Friends.Tests {
             Assert.Equal(0.2f, ambience.volume, 2);
             ChooseJack();
             Assert.Equal(1f, ambience.volume, 2);
+            Assert.True(ambience.isPlaying);
+        }
+
+        [Fact]
+        public void ABalloonTapWhileTheHeroGoesToADoorIsIgnored() {
+            StartWorld();
+            ChooseJack();
+            Host.Tap(806f, 298f);
+            Host.Wait(0.3f);
+            Host.Tap(376f, 398f);
+            Host.Wait(0.5f);
+            Assert.Equal("walking_next_to_house", HeroState);
+            Host.Wait(4f);
+            Assert.Contains("load Balloon", Log.ToString());
+            Assert.Equal("robin", HostGuestActivities.hostName);
         }
     }
 }

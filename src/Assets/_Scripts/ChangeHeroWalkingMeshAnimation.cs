@@ -5,7 +5,12 @@ using SagoEngine;
 
 public class ChangeHeroWalkingMeshAnimation : MonoBehaviour
 {
-	public float animSpeed = 1f;
+	// the walk's playback rate, handed to the MeshAnimator that plays it
+	public float animSpeed
+	{
+		get { return GetComponent<MeshAnimator>().Speed; }
+		set { GetComponent<MeshAnimator>().Speed = value; }
+	}
 
 	// named "<hero>_<state>", e.g. "jack_Walk_Left"
 	[SerializeField]

@@ -24,7 +24,11 @@ public class HeavenBalloonRideBehaviour : MonoBehaviour
 
 	private void OnTouchDown(TouchArea touchArea, SagoTouch.Touch touch)
 	{
-		WalkingHeroBehaviour.Current.GetOnBalloonTarget(target);
+		WalkingHeroBehaviour hero = WalkingHeroBehaviour.Current;
+		if(!hero.IsVisible() || hero.ignoreInput || hero.IsAboveGround)
+			return;
+
+		hero.GetOnBalloonTarget(target);
 	}
 
 	public void Reset()

@@ -7,6 +7,7 @@ namespace SagoEngine {
         [SerializeField] private MeshAnimationAsset m_Animation;
         [SerializeField] private bool m_AutoPlay;
         [SerializeField] private int m_Loop;
+        [SerializeField] private float m_Speed = 1f;
 
         [System.NonSerialized] private int m_CurrentIndex;
         [System.NonSerialized] private float m_FrameTime;
@@ -41,6 +42,12 @@ namespace SagoEngine {
         public int Loop {
             get { return m_Loop; }
             set { m_Loop = value; }
+        }
+
+        // Speed: the playback rate, 1 at the animation's own frames per second.
+        public float Speed {
+            get { return m_Speed; }
+            set { m_Speed = value; }
         }
 
         // Delegate
@@ -183,7 +190,7 @@ namespace SagoEngine {
             }
 
             float duration = FrameDuration;
-            m_FrameTime += Time.deltaTime;
+            m_FrameTime += Time.deltaTime * m_Speed;
             while (m_FrameTime >= duration - 1e-5f) {
                 m_FrameTime -= duration;
                 if (m_CurrentIndex < LastIndex) {

@@ -9,7 +9,7 @@ namespace Friends.Example {
             var root = Kit.Make("Title");
             Kit.Camera("Camera", root.transform, 0f, 0f, 384f, false);
             Kit.Make("Logo", root, 0f, 100f).Art(600f, 300f);
-            root.Add<TitleSceneController>();
+            root.Add<TitleSceneController>("m_NextScene", "Bridge");
             root.Add<BackButtonListener>("quitOnBack", true);
             Common.Persistent().AddComponent<BootstrapLayerFix>();
         }

@@ -10,7 +10,6 @@ namespace UnityEngine {
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject.transform; } }
         public new string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
@@ -18,7 +17,6 @@ namespace UnityEngine {
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
         public bool CompareTag(string t) { return m_GameObject.CompareTag(t); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
@@ -27,10 +25,6 @@ namespace UnityEngine {
 
         public void SendMessage(string methodName, SendMessageOptions options) {
             m_GameObject.SendMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            m_GameObject.BroadcastMessage(methodName, value, options);
         }
     }
 

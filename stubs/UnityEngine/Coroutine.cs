@@ -11,23 +11,9 @@ namespace UnityEngine {
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction {
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
-
     public class AsyncOperation : YieldInstruction {
         internal string m_Scene;
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     public sealed class Coroutine : YieldInstruction {
@@ -68,13 +54,9 @@ namespace UnityEngine {
                     continue;
                 }
                 var y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) {
+                if (y is IEnumerator nested) {
                     m_Stack.Add(nested);
                     continue;
-                }
-                if (y is CustomYieldInstruction custom) {
-                    if (!custom.keepWaiting) continue;
-                    m_Stack.Add(custom);
                 }
                 m_Wait = y;
                 m_WaitFrame = Time.frameCount;

@@ -29,7 +29,6 @@ namespace UnityEngine {
         }
 
         public Transform transform { get { return m_Transform; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_ActiveSelf; } }
 
         public bool activeInHierarchy {
@@ -105,13 +104,6 @@ namespace UnityEngine {
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-            var list = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
         // Messages
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
             bool received = false;
@@ -125,11 +117,6 @@ namespace UnityEngine {
 
         public void SendMessage(string methodName, SendMessageOptions options) {
             SendMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            foreach (var t in GetComponentsInChildren<Transform>())
-                t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
 
         // Find
@@ -147,10 +134,5 @@ namespace UnityEngine {
             }
             return Engine.AllGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-
-        public static GameObject FindWithTag(string tag) {
-            return Engine.AllGameObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        }
-
     }
 }

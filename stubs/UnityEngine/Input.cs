@@ -10,9 +10,7 @@ namespace UnityEngine {
     public struct Touch {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input {
@@ -77,7 +75,7 @@ namespace UnityEngine {
                 if (f.Started && f.Up && f.Position != f.Previous) {
                     phase = TouchPhase.Moved;
                 }
-                list.Add(new Touch { fingerId = f.Id, position = f.Position, deltaPosition = f.Position - f.Previous, phase = phase, tapCount = 1 });
+                list.Add(new Touch { fingerId = f.Id, position = f.Position, phase = phase });
                 f.Previous = f.Position;
                 f.Started = true;
             }

@@ -20,7 +20,6 @@ namespace UnityEngine {
         public int particleCount { get { return m_Particles.Count; } }
 
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
         public void Simulate(float t, bool withChildren, bool restart) { if (restart) m_Particles.Clear(); }
 
         public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color color) {

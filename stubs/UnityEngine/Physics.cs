@@ -7,7 +7,6 @@ namespace UnityEngine {
         public Vector3 point { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return collider ? collider.transform : null; } }
     }
 
     public class Collider : Component {
@@ -144,10 +143,6 @@ namespace UnityEngine {
 
         static IEnumerable<Collider2D> All() {
             return Object.FindObjectsOfType<Collider2D>().Where(c => c.Active);
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point) {
-            return All().FirstOrDefault(c => c.OverlapPoint(point));
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) {

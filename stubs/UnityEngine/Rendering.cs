@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.Rendering {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine {

@@ -68,7 +68,6 @@ namespace UnityEngine {
         public static string GetString(string key, string defaultValue = "") { return s_Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { s_Values[key] = value; }
         public static void DeleteAll() { s_Values.Clear(); }
-        public static void Save() { }
     }
 
     public struct LayerMask {
@@ -118,7 +117,6 @@ namespace UnityEngine {
 
     // Attributes
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     public sealed class ExecuteInEditMode : Attribute { }
     public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }

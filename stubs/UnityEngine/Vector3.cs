@@ -14,17 +14,6 @@ namespace UnityEngine {
             this.z = z;
         }
 
-        public float this[int index] {
-            get {
-                switch (index) {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }

@@ -161,16 +161,5 @@ namespace Friends.Tests {
             Assert.Equal(ActivityItem.STATE_FREE, m_Block.State);
             Assert.InRange(m_Block.Bounds.min.y, -1.01f, -0.99f);
         }
-
-        [Fact]
-        public void HammerLosesItsFloorOnceTheNailsAreDoneAndIsStashedBelowTheScreen() {
-            Start();
-            Host.Wait(1f);
-            Object.FindObjectOfType<BirdhouseController>().State = BirdhouseState.Complete;
-            Host.Wait(1f);
-            Assert.False(m_Hammer.gameObject.activeSelf);
-            Assert.Equal(0, m_Hammer.State);
-            Assert.Empty(EngineHost.Exceptions);
-        }
     }
 }

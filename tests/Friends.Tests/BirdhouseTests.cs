@@ -135,7 +135,9 @@ namespace Friends.Tests {
             Assert.Equal(SparkleState.Running, House.Sparkle.State);
             Assert.True(Played(House, "Sparkle"));
             Assert.True(House.BounceScale.enabled);
+            var hammer = Hammer;
             Assert.True(WaitFor(() => !Hammer, 1f));    // fell off the screen and was stashed
+            Assert.Equal(0, hammer.State);
 
             Assert.True(WaitFor(() => House.State == BirdhouseState.Bird));
             Assert.Equal(BirdState.Appear, House.Bird.State);
@@ -146,6 +148,7 @@ namespace Friends.Tests {
             Assert.Equal(SparkleState.Stopped, House.Sparkle.State);
             Assert.Equal(HeroState.Laugh, Rosy.State);
             Assert.True(WaitFor(() => House.State == BirdhouseState.Complete));
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]

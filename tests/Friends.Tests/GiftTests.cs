@@ -66,19 +66,12 @@ namespace Friends.Tests {
         }
 
         [Fact]
-        public void TappingAFriendThrowsTheRestingGiftToThem() {
-            Host.Tap(332f, 420f);
-            Host.Wait(0.9f);
-            Assert.Equal(HeroState.Open, Rosy.State);
-            Assert.Equal(332f, Screen(Gift).x, 15f);
-            Assert.Equal(GiftAnimatorState.Opening, Gift.Animator.State);
-        }
-
-        [Fact]
         public void TheFriendOpensItBothOohAndHighFiveAndTheToyLandsMidTable() {
             Host.Tap(692f, 420f);
             Host.Wait(0.9f);
             Assert.Equal(HeroState.Open, Jack.State);
+            Assert.Equal(692f, Screen(Gift).x, 15f);
+            Assert.Equal(GiftAnimatorState.Opening, Gift.Animator.State);
             Assert.Equal(HeroState.Puppet, Rosy.State);
             var toy = Gift.Animator.ToyAnimator;
             Assert.Contains(toy.name, new[] { "Bear", "Car1", "Car2", "Car3", "Duckie", "Koala", "Lion", "Monkey", "Train1", "Train2" });

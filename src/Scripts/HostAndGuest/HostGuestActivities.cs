@@ -6,7 +6,8 @@ public static class HostGuestActivities
 		public static string guestName = "guest";
 
 		// the activities each host offers, handed out in turn
-		private static Dictionary<string, string[]> activities = new Dictionary<string, string[]>() {
+		private static Dictionary<string, string[]> activities = new Dictionary<string, string[]>()
+		{
 				{ "jack", new string[] { "Bath", "Nap" } },
 				{ "jinja", new string[] { "Bubble", "Gift" } },
 				{ "robin", new string[] { "Balloon", "Birdhouse" } },

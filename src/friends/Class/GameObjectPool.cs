@@ -26,8 +26,6 @@ namespace Friends
 			for (int i = 0; i < size; i++)
 			{
 				GameObject go = pool.Make();
-				if (go == null)
-					break;
 				go.SetActive(false);
 				pool.m_Free.Add(go);
 			}
@@ -57,7 +55,7 @@ namespace Friends
 			}
 			else
 			{
-				go = Make() ?? new GameObject("Pooled");
+				go = Make();
 			}
 			go.transform.SetParent(m_Parent, true);
 			go.transform.position = position;
@@ -89,8 +87,7 @@ namespace Friends
 
 		private GameObject Make()
 		{
-			GameObject prefab = m_Prefabs == null || m_Prefabs.Length == 0 ? null : m_Prefabs[Random.Range(0, m_Prefabs.Length)];
-			return prefab == null ? null : (GameObject)Object.Instantiate(prefab, m_Parent);
+			return (GameObject)Object.Instantiate(m_Prefabs[Random.Range(0, m_Prefabs.Length)], m_Parent);
 		}
 	}
 }

@@ -7,7 +7,7 @@ using Touch = SagoTouch.Touch;
 namespace SagoApp {
     // The title: a tap anywhere navigates to the next scene.
     public class TitleSceneController : SceneController, ISingleTouchObserver {
-        [SerializeField] private string m_NextScene = "Bridge";
+        [SerializeField] private string m_NextScene;
 
         [System.NonSerialized] private bool m_IsLeaving;
 

@@ -48,7 +48,7 @@ namespace Friends.Tests {
             Host.Wait(1f);
             var tail = balloon.Tail;
             Assert.Equal(BalloonState.Floating, balloon.State);
-            Assert.True(balloon.Transform.position.y > 90f);
+            Assert.True(balloon.Transform.position.y > 0.9f);
             Assert.Equal(BalloonTailState.Attached, tail.State);
             Assert.Equal(balloon.Transform.position.y, tail.StartSegment.StartJoint.Position.y, 0);
             while (balloon.enabled) EngineHost.Step();
@@ -93,6 +93,17 @@ namespace Friends.Tests {
             Assert.Empty(EngineHost.Exceptions);
             Host.Wait(3f);
             Assert.Contains("load WorldScene", log.ToString());
+        }
+
+        // Once the goodbye is over, the touch is off: a finger on the balloon while the curtain closes leaves it idle and the friends in their goodbye.
+        [Fact]
+        public void TouchIsOffOnceTheGoodbyeIsOver() {
+            var balloon = Start();
+            Host.Wait(6.6f);
+            EngineHost.FingerDown(new Vector2(512f, 290f));
+            Host.Wait(0.4f);
+            Assert.Equal(BalloonState.Idle, balloon.State);
+            AssertHeroes(HeroState.Goodbye);
         }
 
         // Letting go part way: below half way it shrinks back to idle; past half way it whizzes (the friends laugh) and is gone.

@@ -56,7 +56,7 @@ namespace Friends.Balloon
             m_InflatedSize = 1.0f;
             m_PopSize = 1.3f;
             m_InflateSpeed = 0.4f;
-            m_FlySpeed = 200.0f;
+            m_FlySpeed = 2.0f;
         }
 
         void Awake()

@@ -144,6 +144,10 @@ namespace Friends.Balloon
                     StartCoroutine( SayGoodbyeCoroutine );
                     break;
                 case BalloonSceneControllerState.Exit:
+                    foreach( SagoTouch.TouchArea touchArea in FindObjectsOfType< SagoTouch.TouchArea >() )
+                    {
+                        touchArea.enabled = false;
+                    }
                     HomeButtonFriends.Action.Invoke();
                     break;
             }

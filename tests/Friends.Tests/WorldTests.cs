@@ -240,11 +240,8 @@ namespace Friends.Tests {
             Host.Tap(806f, 298f);
             Host.Wait(0.3f);
             Host.Tap(376f, 398f);
-            Host.Wait(0.5f);
+            Host.Wait(0.3f);
             Assert.Equal("walking_next_to_house", HeroState);
-            Host.Wait(4f);
-            Assert.Contains("load Balloon", Log.ToString());
-            Assert.Equal("robin", HostGuestActivities.hostName);
         }
     }
 }

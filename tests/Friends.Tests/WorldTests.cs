@@ -48,7 +48,7 @@ namespace Friends.Tests {
             int frames = 0, steps = 0, last = ma.CurrentFrame;
             for (int i = 0; i < 60; i++) {
                 EngineHost.Step();
-                if (Sprite.State == State.Walk_Right) { frames += (ma.CurrentFrame - last + 12) % 12; steps++; }
+                if (Sprite.State == State.Walk_Right) { frames += (ma.CurrentFrame - last + ma.LastFrame + 1) % (ma.LastFrame + 1); steps++; }
                 last = ma.CurrentFrame;
             }
             EngineHost.FingerUp();

@@ -555,7 +555,8 @@ public class WaterDrop : UnityEngine.MonoBehaviour
         var nearbyColliders = UnityEngine.Physics2D.OverlapCircleAll(collisionPoint, collisionRadius);
 
         foreach (var collider in nearbyColliders)
-            HandleCollision(collider);
+            if (gameObject.activeInHierarchy)
+                HandleCollision(collider);
     }
 
     protected virtual void HandleCollision (UnityEngine.Collider2D collider)

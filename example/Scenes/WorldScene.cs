@@ -92,12 +92,12 @@ namespace Friends.Example {
 
         // Parallax layers with infinite tiles, the sky that keeps up with the camera, its clouds, sun, bird and petals.
         static void Layers(GameObject world, Camera camera) {
-            foreach (var (name, factor, y) in new[] { ("Mountains", 0.2f, 250f), ("Hills", 0.5f, 120f) }) {
+            foreach (var (name, factor, y, h) in new[] { ("Mountains", 0.2f, 250f, 300f), ("Hills", 0.5f, 120f, 200f) }) {
                 var layer = Kit.Make(name, world, 0f, y, 20f);
                 layer.Add<ParallaxLayerBehaviour>("moveFactor", factor);
                 var tile = Kit.Make(name + "Tile", layer, -740f);
-                Kit.Make("Art", tile, 740f).Art(1480f, 300f);
-                tile.Add<InfiniteScrolling>("boundsWidth", 1480f, "useObjectPool", false);
+                Kit.Make("Art", tile, 740f).Art(1480f, h);
+                tile.Add<InfiniteScrolling>("boundsWidth", 1480f, "useObjectPool", true);
             }
 
             var sky = Kit.Make("Sky", world, 0f, 0f, 30f);

@@ -168,6 +168,9 @@ namespace Friends.Tests {
             host.Puppet(null);
             Host.Wait(2.2f);
             Assert.Equal(HeroState.Idle, host.State);
+            host.Puppet(null);
+            Host.Wait(0.1f);
+            Assert.Equal(HeroState.Puppet, host.State);
         }
     }
 }

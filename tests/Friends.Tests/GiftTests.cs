@@ -95,6 +95,14 @@ namespace Friends.Tests {
         }
 
         [Fact]
+        public void AHostWithoutTheHighFiveEffectStillHighFives() {
+            Object.DestroyImmediate(Jack.HighFiveFxAnimator.gameObject);
+            Opened(692f);
+            Assert.Equal(HeroState.Idle, Jack.State);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void WhenTheToyLeavesTheScreenTheNextGiftComesASecondLater() {
             Opened(692f);
             var red = Gift;

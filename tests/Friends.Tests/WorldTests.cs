@@ -101,6 +101,7 @@ namespace Friends.Tests {
             var tiles = Go("World/Hills").GetComponentsInChildren<InfiniteScrolling>().Select(t => t.transform.position.x).ToArray();
             for (float p = CameraPos.x - 512f; p <= CameraPos.x + 512f; p += 64f) Assert.Contains(tiles, x => x <= p && p <= x + 1480f);
             Assert.True(tiles.Length <= 3);
+            Assert.All(Go("World/Hills").GetComponentsInChildren<MeshRenderer>(), r => Assert.Equal(200f, r.placeholderSize.y));
             NoErrors();
         }
 
@@ -206,6 +207,18 @@ namespace Friends.Tests {
         }
 
         // Rules the jobs rest on.
+
+        [Fact]
+        public void ABalloonSetToGrowOverTwoSecondsReachesFullSizeAtTwo() {
+            StartWorld();
+            var scale = Object.FindObjectOfType<BalloonScale>();
+            Kit.Set(scale, "duration", 2f);
+            scale.GetComponentInParent<HeavenBalloonRideBehaviour>().Reset();
+            Host.Wait(1.5f);
+            Assert.True(scale.enabled);
+            Host.Wait(0.6f);
+            Assert.Equal(1f, scale.transform.localScale.x, 3);
+        }
 
         [Fact]
         public void WithoutTheEasterThemeTheEggsRemoveThemselves() {

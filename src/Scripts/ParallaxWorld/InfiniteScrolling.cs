@@ -16,7 +16,7 @@ public class InfiniteScrolling : MonoBehaviour
 		private bool useObjectPool;
 
 		private Transform m_Transform;
-		private static List<GameObject> objectPool;
+		private List<GameObject> objectPool;
 
 
 		public Transform Transform
@@ -40,6 +40,8 @@ public class InfiniteScrolling : MonoBehaviour
 						objectPool[0].transform.parent = Transform.parent;
 						objectPool[1].SetActive( false );
 						objectPool[1].transform.parent = Transform.parent;
+						objectPool[0].GetComponent<InfiniteScrolling>().objectPool = objectPool;
+						objectPool[1].GetComponent<InfiniteScrolling>().objectPool = objectPool;
 				}
 		}
 

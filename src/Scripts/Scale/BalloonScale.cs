@@ -30,9 +30,9 @@ public class BalloonScale : MonoBehaviour
 		{
 				float factor;
 				if( reverse )
-						factor = ( Time.time - startTime ) * 2;
+						factor = ( Time.time - startTime ) * 2 / duration;
 				else
-						factor = Time.time - startTime;
+						factor = ( Time.time - startTime ) / duration;
 				if( factor > 1 )
 				{
 						factor = 1;
@@ -49,7 +49,7 @@ public class BalloonScale : MonoBehaviour
 
 		private float EaseElastic( float t )
 		{
-				float ts = ( t /= duration ) * t;
+				float ts = t * t;
 				float tc = ts * t;
 				return 33 * tc * ts + -106 * ts * ts + 126 * tc + -67 * ts + 15 * t;
 		}

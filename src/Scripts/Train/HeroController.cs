@@ -299,7 +299,7 @@ namespace Friends.Train
       {
         return guest;
       }
-      if (IsHost)
+      if (IsHost && (animator != null))
       {
         // Rotate animator to face left toward guest
         animator.GetComponent<Transform>().localEulerAngles = new Vector3(0, 180, 0);

@@ -540,7 +540,7 @@ namespace Friends.Gift {
                 return guestAnimator;
             }
 
-            if (IsHost)
+            if (IsHost && regularAnimator != null)
             {
                 regularAnimator.GetComponent<Transform>().localEulerAngles = new Vector3(0.0f, 180.0f, 0.0f);
             }

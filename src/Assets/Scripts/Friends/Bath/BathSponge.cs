@@ -647,7 +647,7 @@ namespace Friends.Bath
 
         private void RotateTowards(float angle, float smoothTime = 0.25f)
         {
-            Rotation = Mathf.SmoothDampAngle(Rotation, angle, ref m_AngularVelocity, SMOOTH_TIME_AUTOAPPLY);
+            Rotation = Mathf.SmoothDampAngle(Rotation, angle, ref m_AngularVelocity, smoothTime);
         }
 
         private Vector3 TouchToWorldPoint(Touch touch)

@@ -692,7 +692,7 @@ namespace Friends.Bubble
 			
 			MeshAnimator animator = MeshSet.FindAnimator(name);
 
-			if (IsHost)
+			if (IsHost && animator != null)
 				animator.GetComponent<Transform>().localEulerAngles = new Vector3(0, 180, 0);
 				
 			return animator;

@@ -668,8 +668,8 @@ namespace Friends.Bath
 				}
 			}
 
-			GameObject obj = SplashPool.Spawn(worldPosition);
-			Rigidbody2D r = obj.GetComponent<Rigidbody2D>();
+			GameObject obj = SplashPool != null ? SplashPool.Spawn(worldPosition) : null;
+			Rigidbody2D r = obj ? obj.GetComponent<Rigidbody2D>() : null;
 			if (r)
 			{
 				r.velocity = velocity;
@@ -738,7 +738,7 @@ namespace Friends.Bath
 			int lastCount = 0;
 			for (int i = 0; i <= count; i++)
 			{
-				float t = Mathf.Clamp01(i * increment);
+				float t = Mathf.Lerp(Range[0], Range[1], Mathf.Clamp01(i * increment));
 				Vector2 p = PointAt(t) + new Vector2(0f, FloorOffsetY);	// Raise the mesh above the base of the floor overlay
 
 				if (p.y > centerDepth)
@@ -938,7 +938,7 @@ namespace Friends.Bath
 		protected Vector2 CurrentWaterLevel(float xPos)
 		{
 			// Binary search would be faster, probably won't have that many points though
-			int maxIndex = 0;
+			int maxIndex = m_WaterPointPositions.Length - 1;
 			for (int i = 0; i < m_WaterPointPositions.Length; i++)
 			{
 				float x = m_WaterPointPositions[i].x;

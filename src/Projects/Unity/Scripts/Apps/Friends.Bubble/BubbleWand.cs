@@ -916,7 +916,7 @@ namespace Friends.Bubble
 
 		void RotateTowards(float angle, float smoothTime = 0.25f)
 		{
-			this.Rotation = Mathf.SmoothDampAngle(this.Rotation, angle, ref this.m_AngularVelocity, SMOOTH_TIME_AUTOMOVE) ;
+			this.Rotation = Mathf.SmoothDampAngle(this.Rotation, angle, ref this.m_AngularVelocity, smoothTime) ;
 		}
 
 		Vector3 TouchToWorldPoint(Touch touch)

@@ -307,6 +307,7 @@ namespace Friends.Balloon
                     break;
                 case HeroState.Puppet:
                     Face.Enabled = false;
+                    TimeoutElapsed = 0.0f;
                     MeshSet.Play( IdleToPuppetAnimator.name, 0 );
                     break;
                 default:

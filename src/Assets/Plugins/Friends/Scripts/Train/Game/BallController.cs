@@ -143,7 +143,7 @@ public class BallController : ItemController
 				}
 				TossOntoCar(NearestCar, clearance);
 			}
-			if (Mode == BallMode.Front && CenterIsBetweenSidesOfCar(NearestCar) && CenterIsAboveBottomOfCar(NearestCar))
+			if (Mode == BallMode.Front && NearestCar != null && CenterIsBetweenSidesOfCar(NearestCar) && CenterIsAboveBottomOfCar(NearestCar))
 			{
 				float clearance = 0.5f;
 				TossOntoCar(NearestCar, clearance);
@@ -257,7 +257,7 @@ public class BallController : ItemController
 		{
 		case STATE_FREE:
 			NearestCar = FindNearestCar();
-			if (!IsAllowedToConnect || !CenterIsBetweenSidesOfCar(NearestCar))
+			if (!IsAllowedToConnect || NearestCar == null || !CenterIsBetweenSidesOfCar(NearestCar))
 			{
 				Mode = BallMode.Front;
 			}

@@ -60,13 +60,13 @@ public class WorldRoot : MonoBehaviour
 
 	public CharacterHouse FindHouse(string hostName)
 	{
-		CharacterHouse[] byebugs = GetComponentsInChildren<CharacterHouse>(true);
+		CharacterHouse[] houses = GetComponentsInChildren<CharacterHouse>(true);
 	
-		foreach(CharacterHouse byebug in byebugs)
+		foreach(CharacterHouse house in houses)
 		{
-			if(byebug.ownerName.ToLower() == hostName.ToLower())
+			if(house.ownerName.ToLower() == hostName.ToLower())
 			{
-				return byebug;
+				return house;
 			} 
 		}
 		return null;

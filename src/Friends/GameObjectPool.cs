@@ -87,7 +87,7 @@ namespace Friends
 
 		private GameObject Make()
 		{
-			return (GameObject)Object.Instantiate(m_Prefabs[Random.Range(0, m_Prefabs.Length)], m_Parent);
+			return Object.Instantiate(m_Prefabs[Random.Range(0, m_Prefabs.Length)], m_Parent);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// The game's own class, missing from the first commit: plays the hero's animation for each walking state.
+// Plays the hero's animation for each walking state.
 using UnityEngine;
 using System.Collections.Generic;
 using SagoEngine;

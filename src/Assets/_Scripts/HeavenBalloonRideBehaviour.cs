@@ -1,4 +1,4 @@
-// The game's own class, missing from the first commit: a balloon beside a house that takes the hero back up to choose again.
+// A balloon beside a house that takes the hero back up to choose again.
 using UnityEngine;
 using SagoTouch;
 

@@ -1,4 +1,4 @@
-// The game's own class, missing from the first commit: the heroes up in the sky; a tap on one makes it the hero, who falls down to the street.
+// The heroes up in the sky; a tap on one makes it the hero, who falls down to the street.
 using UnityEngine;
 using SagoTouch;
 

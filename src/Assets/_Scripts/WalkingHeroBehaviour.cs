@@ -122,11 +122,11 @@ public class WalkingHeroBehaviour : MonoBehaviour, ISingleTouchObserver
 		HostGuestActivities.guestName = "guest";
 	}
 	
-	public void GetOnBalloonTarget(Transform jt)
+	public void GetOnBalloonTarget(Transform target)
 	{
 		currentState = HeroState.walking_to_balloon;
-		getOnBalloonTarget = jt;
-		targetX = jt.position.x;
+		getOnBalloonTarget = target;
+		targetX = target.position.x;
 		ignoreInput = true;
 	}
 	

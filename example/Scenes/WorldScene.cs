@@ -117,7 +117,7 @@ namespace Friends.Example {
             petals.AddComponent<ParticleSystemRenderer>();
             var mesh = ScriptableObject.CreateInstance<MeshAsset>();
             mesh.Mesh = new Mesh { name = "petal" };
-            petals.Add<SetCalterelMeshForParticleEmitter>("calterelMeshAsset", mesh);
+            petals.Add<SetSagoMeshForParticleEmitter>("sagoMeshAsset", mesh);
 
             var bird = Kit.Make("Bird", world, -900f, 600f, 25f);
             bird.Art(60f, 40f);

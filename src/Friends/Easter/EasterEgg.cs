@@ -160,7 +160,7 @@ namespace Friends.Easter
             {
                 Vector3 pos     = Transform.position;
                 pos.z          -= 0.1f;
-                goBurst         = Instantiate(BurstPrefab, pos, Quaternion.identity) as GameObject;
+                goBurst         = Instantiate(BurstPrefab, pos, Quaternion.identity);
             }
 
             yield return new WaitForSeconds(0.125f);

@@ -64,7 +64,7 @@ public class InfiniteScrolling : MonoBehaviour
 						if( useObjectPool )
 								leftCopy = GetFromPool( position );
 						else
-								leftCopy = (GameObject)Instantiate( gameObject, position, Quaternion.identity );
+								leftCopy = Instantiate( gameObject, position, Quaternion.identity );
 
 						// Assign the right so that we can keep the chain going
 						leftCopy.GetComponent<InfiniteScrolling>().rightCopy = gameObject;
@@ -82,7 +82,7 @@ public class InfiniteScrolling : MonoBehaviour
 						if( useObjectPool )
 								rightCopy = GetFromPool( position );
 						else
-								rightCopy = (GameObject)Instantiate( gameObject, position, Quaternion.identity );
+								rightCopy = Instantiate( gameObject, position, Quaternion.identity );
 
 						rightCopy.GetComponent<InfiniteScrolling>().leftCopy = gameObject;
 

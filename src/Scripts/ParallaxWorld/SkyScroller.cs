@@ -63,7 +63,7 @@ public class SkyScroller : MonoBehaviour
 				if( clouds.Count < maxClouds && Time.time - lastCloudSpawn > 15 )
 				{
 						float spawnX = Camera.main.transform.position.x + cameraExtentX + 60;
-						cloudGameObject = (GameObject)Instantiate( cloudPrefabs[Random.Range( 0, cloudPrefabs.Length )] );
+						cloudGameObject = Instantiate( cloudPrefabs[Random.Range( 0, cloudPrefabs.Length )] );
 						Transform cloudTransform = cloudGameObject.transform;
 						cloudTransform.parent = transform;
 						cloudTransform.localPosition = cloudTransform.position;

@@ -23,8 +23,8 @@ public class AdjustAmbientVolumeBasedOnCameraAltitude : MonoBehaviour {
 
         float percent = Mathf.Clamp((delta / range), 0f, 1f);
 
-        float range2 = VolumeAtGroundY - VolumeAtMaxY;
-        float value = VolumeAtMaxY + percent * (range2);
+        float volumeRange = VolumeAtGroundY - VolumeAtMaxY;
+        float value = VolumeAtMaxY + percent * (volumeRange);
 
         GetComponent<AudioSource>().volume = value;
     }

@@ -253,14 +253,14 @@ public class ActivityItem : MonoBehaviour
     public virtual void Stash()
     {
         Touch = null;
-        State = 0;
+        State = States.InStash;
         Velocity = Vector3.zero;
         gameObject.SetActive(false);
     }
 
     private void OnTouchDown(TouchArea touchArea, Touch touch)
     {
-        if (State != 0 && State != STATE_GRABBED)
+        if (State != States.InStash && State != STATE_GRABBED)
         {
             Grab(touch);
         }

@@ -127,16 +127,16 @@ public class Plant : MonoBehaviour, IMeshAnimatorDelegate {
 	
 	private void ActivateState( States state, bool force ) {
 		if( State != state || force ) {
-			MeshSet.Block block1 = (element) => {
+			MeshSet.Block activateBlock = (element) => {
 				element.Renderer.gameObject.SetActive( true );
 				element.Animator.Delegate = this;
 			};
 			
-			MeshSet.Block block2 = (element) => {
+			MeshSet.Block deactivateBlock = (element) => {
 				element.Renderer.gameObject.SetActive( false );
 			};
 			
-			MeshSet.Activate( state.ToString(), block1, block2 );
+			MeshSet.Activate( state.ToString(), activateBlock, deactivateBlock );
 			m_State = state;
 			OnActivateState( state );
 		}

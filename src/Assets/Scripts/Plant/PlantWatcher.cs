@@ -270,17 +270,17 @@ public class PlantWatcher : MonoBehaviour, IMeshAnimatorDelegate {
 	
 	private void ActivateState( States state, bool force ) {
 		if( State != state || force ) {
-			MeshSet.Block block1 = (element) => {
+			MeshSet.Block activateBlock = (element) => {
 				element.Renderer.gameObject.SetActive( true );
 				element.Animator.Delegate = this;
 				element.Animator.Play(0);
 			};
 			
-			MeshSet.Block block2 = (element) => {
+			MeshSet.Block deactivateBlock = (element) => {
 				element.Renderer.gameObject.SetActive( false );
 			};
 			
-			MeshSet.Activate( state.ToString(), block1, block2 );
+			MeshSet.Activate( state.ToString(), activateBlock, deactivateBlock );
 			m_State = state;
 			OnActivateState( state );
 		}

@@ -256,8 +256,7 @@ public class PlantWatcher : MonoBehaviour, IMeshAnimatorDelegate {
 		DefaultColliderTransform.localScale = ( CurrentCollider == DefaultCollider ? 1 : 1.25f ) * Vector3.one;
 		Face.Enabled = state == States.Look;
 		if( GoodbyeEnabled ) {
-			float time = Time.time;
-			Friend.GoodbyeTimestamp = GoodbyeTimestamp = time;
+			Friend.GoodbyeTimestamp = GoodbyeTimestamp = Time.time;
 		}
 		if( state == States.SprayIn ) {
 			PlayRandomGiggle();

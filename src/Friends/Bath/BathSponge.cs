@@ -621,21 +621,21 @@ namespace Friends.Bath
             Vector2 posDiff = targetPos - currentPos;
             float arcHeight = posDiff.magnitude * 0.25f;
 
-            float displacementXUp, displacementXDown;
+            float displacementUp, displacementDown;
 
             if (posDiff.y > 0)
             {
-                displacementXUp = arcHeight + posDiff.y;
-                displacementXDown = arcHeight;
+                displacementUp = arcHeight + posDiff.y;
+                displacementDown = arcHeight;
             }
             else
             {
-                displacementXUp = arcHeight;
-                displacementXDown = (arcHeight - posDiff.y);
+                displacementUp = arcHeight;
+                displacementDown = (arcHeight - posDiff.y);
             }
 
-            float velocityY = Mathf.Sqrt(-2 * Physics2D.gravity.y * displacementXUp);
-            float time = velocityY / -Physics2D.gravity.y + Mathf.Sqrt(-2 * displacementXDown / Physics2D.gravity.y);
+            float velocityY = Mathf.Sqrt(-2 * Physics2D.gravity.y * displacementUp);
+            float time = velocityY / -Physics2D.gravity.y + Mathf.Sqrt(-2 * displacementDown / Physics2D.gravity.y);
             float velocityX = posDiff.x / time;
 
             Vector3 velocity = Vector3.zero;

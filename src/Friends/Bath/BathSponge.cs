@@ -767,7 +767,7 @@ namespace Friends.Bath
 
                         Vector3 rightSubPos = bubblePos
                             + (Vector3)sideVector * Bounds.extents.x * UnityEngine.Random.Range(0.5f, 0.75f)
-                            + (Vector3)slideDir / (float)SoapBubbleEmissionRate
+                            + (Vector3)slideDir / SoapBubbleEmissionRate
                             * UnityEngine.Random.Range(-0.25f, 0.25f);
 
                         Vector3 rightSubHitPoint;
@@ -778,7 +778,7 @@ namespace Friends.Bath
 
                         Vector3 leftSubPos = bubblePos
                             - (Vector3)sideVector * Bounds.extents.x * UnityEngine.Random.Range(0.5f, 0.75f)
-                            + (Vector3)slideDir / (float)SoapBubbleEmissionRate
+                            + (Vector3)slideDir / SoapBubbleEmissionRate
                             * UnityEngine.Random.Range(-0.25f, 0.25f);
 
                         Vector3 leftSubHitPoint;

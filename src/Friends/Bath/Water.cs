@@ -348,8 +348,8 @@ namespace Friends.Bath
 			Vector3 worldStart = transform.TransformPoint(PointAt(Range[0]));
 			Vector3 worldEnd = transform.TransformPoint(PointAt(Range[1]));
 
-			float halfWidth = ((Range[0] + Range[1]) * 0.5f);
-			Vector3 center = transform.TransformPoint(PointAt(halfWidth));
+			float rangeCenter = ((Range[0] + Range[1]) * 0.5f);
+			Vector3 center = transform.TransformPoint(PointAt(rangeCenter));
 			float centerDepth = center.y + DepthAtCenter;
 			// Left
 			Gizmos.color = (worldStart.y >= (centerDepth - FloorOffsetY)) ? inColor : outColor;
@@ -724,8 +724,8 @@ namespace Friends.Bath
 			List<int> tris = new List<int>();
 			List<Mesh> meshes = new List<Mesh>();
 
-			float halfWidth = ((Range[0] + Range[1]) * 0.5f);
-			Vector2 center = PointAt(halfWidth);
+			float rangeCenter = ((Range[0] + Range[1]) * 0.5f);
+			Vector2 center = PointAt(rangeCenter);
 			float centerDepth = center.y + DepthAtCenter;
 			
 			float floorWidth = FloorEnd.x - FloorStart.x;

@@ -953,8 +953,8 @@ namespace Friends.Bath
 
 			Vector2 min = m_WaterPointPositions[minIndex];
 			Vector2 max = m_WaterPointPositions[maxIndex];
-			float slope = Mathf.InverseLerp(min.x, max.x, xPos);
-			return Vector2.Lerp(min, max, slope);
+			float t = Mathf.InverseLerp(min.x, max.x, xPos);
+			return Vector2.Lerp(min, max, t);
 		}
 
 		protected virtual void UpdateBuoyancy(IBuoyant buoyant)

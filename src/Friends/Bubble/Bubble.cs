@@ -235,7 +235,7 @@ namespace Friends.Bubble
         // Update is called once per frame
         protected virtual void Update()
 		{
-            if ( (bool)CounterRotateTransform ) 
+            if ( CounterRotateTransform ) 
             {
 				CounterRotateTransform.localEulerAngles = -Transform.eulerAngles;
 			}
@@ -248,18 +248,18 @@ namespace Friends.Bubble
                 }
 
                 Vector3 previousRealScale = Scale;
-                Vector2 pieTimeRange = new Vector2(0.2f, 5.0f);
+                Vector2 wobbleTimeRange = new Vector2(0.2f, 5.0f);
                 float timeSinceSpawn = Time.time - SpawnTime;
 
-                if (timeSinceSpawn >= pieTimeRange[0] && timeSinceSpawn <= pieTimeRange[1])
+                if (timeSinceSpawn >= wobbleTimeRange[0] && timeSinceSpawn <= wobbleTimeRange[1])
                 {
-                    float t = Mathf.InverseLerp(pieTimeRange[0], pieTimeRange[1], timeSinceSpawn);
+                    float t = Mathf.InverseLerp(wobbleTimeRange[0], wobbleTimeRange[1], timeSinceSpawn);
                     float strength = 0.0625f;
                     float variableStrength = strength * (1 - t);
-                    float resin = variableStrength * UnityEngine.Mathf.Sin(2 * UnityEngine.Mathf.PI * timeSinceSpawn);
+                    float wobble = variableStrength * UnityEngine.Mathf.Sin(2 * UnityEngine.Mathf.PI * timeSinceSpawn);
 
-                    float tModifier = 1 + resin;
-                    float pModifier = 1 - 0.5f * resin;
+                    float tModifier = 1 + wobble;
+                    float pModifier = 1 - 0.5f * wobble;
 
                     previousRealScale = Vector3.Scale(previousRealScale, new Vector3(tModifier, pModifier, 1));
                 }

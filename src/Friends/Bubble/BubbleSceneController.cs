@@ -219,7 +219,7 @@ namespace Friends.Bubble
 
 		public static void Interaction( bool major=false )
 		{
-			if( ( bool )Current )
+			if( Current )
 			{
 				if( Current.State == BubbleSceneControllerState.Playing )
 				{
@@ -417,7 +417,7 @@ namespace Friends.Bubble
 
 			GUILayout.BeginHorizontal();
 			GUILayout.Label( string.Format( "Min Actions To Timeout: {0}", ( MinimumActionCount < 0 ) ? "Infinite" : MinimumActionCount.ToString() ), options );
-			MinimumActionCount = Mathf.RoundToInt( GUILayout.HorizontalSlider( ( float )MinimumActionCount, -1, 10 ) );
+			MinimumActionCount = Mathf.RoundToInt( GUILayout.HorizontalSlider( MinimumActionCount, -1, 10 ) );
 			GUILayout.EndHorizontal();
 
 			GUILayout.Label( string.Format( "Current Action Count: {0}", ActionCount ) );

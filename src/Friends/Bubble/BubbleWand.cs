@@ -663,9 +663,7 @@ namespace Friends.Bubble
 			get
 			{
 				this.CurrentColorIndex = (this.CurrentColorIndex + 1) % this.ColorCycle.Length ;
-				var material = this.ColoredMaterials[this.CurrentColorIndex] ;
-
-				return material ;
+				return this.ColoredMaterials[this.CurrentColorIndex] ;
 			}
 		}
 
@@ -921,8 +919,7 @@ namespace Friends.Bubble
 
 		Vector3 TouchToWorldPoint(Touch touch)
 		{
-			Vector3 targetPosition = touch.Position.ScreenToWorldPoint(this.Transform, this.Camera) ;
-			return targetPosition ;
+			return touch.Position.ScreenToWorldPoint(this.Transform, this.Camera) ;
 		}
 
 		void Initialize()
@@ -1268,8 +1265,8 @@ namespace Friends.Bubble
 					BubbleFilmAccumulator += BubbleEmissionRate * forwardAmount ;
 				}
 		
-				Vector2 accel				= ((Vector2)this.Velocity).normalized ;
-				float negativeForwardAmount	= Vector2.Dot(this.LoopCenter.right, accel) ;
+				Vector2 direction			= ((Vector2)this.Velocity).normalized ;
+				float negativeForwardAmount	= Vector2.Dot(this.LoopCenter.right, direction) ;
 				if (Mathf.Abs(BubbleFilmAccumulator) > MinAccumulation)
 				{
 					float speedForce		= SizeVsBreakOffSpeed.Evaluate(Mathf.Abs(BubbleFilmAccumulator)) ;

@@ -1,4 +1,4 @@
-// Friends.Balloon.BalloonController: the game's own balloon (missing from the first commit), written from its callers (BalloonTail) and BalloonState.
+// Friends.Balloon.BalloonController: a balloon that is blown up while held; let go when full it floats away, held too long it pops, let go before it is full it whizzes off or shrinks back.
 using UnityEngine;
 using SagoTouch;
 using Touch = SagoTouch.Touch;

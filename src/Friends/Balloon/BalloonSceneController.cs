@@ -1,4 +1,4 @@
-// Friends.Balloon.BalloonSceneController: the game's own scene controller of the Balloon activity (missing from the first commit), in the style of BathSceneController.
+// Friends.Balloon.BalloonSceneController: the scene controller of the Balloon activity: a new balloon each time the last one is gone, and goodbye after a while without a touch.
 using UnityEngine;
 using System.Collections;
 using Friends.Buttons;

@@ -90,7 +90,7 @@ namespace Friends.Balloon
             }
             else if( State == BalloonTailState.Detatched )
             {
-                joint.Velocity += Vector3.down * 0.01f;
+                joint.Velocity += Vector3.down * BalloonTailSegment.Gravity;
                 joint.Position += joint.Velocity;
             }
         }

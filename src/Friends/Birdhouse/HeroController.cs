@@ -105,16 +105,16 @@ namespace Friends.Birdhouse {
       var value = 1.0f;
       if (State == HeroState.HighFive) {
         var maxFrame = HighFiveAnimator.LastIndex;
-        var maxProgress = HighFiveAnimator.Progress;
+        var progress = HighFiveAnimator.Progress;
         var progressStart = Mathf.Clamp(0.0f / maxFrame, 0.0f, 1.0f);
         var progressTargetStart = Mathf.Clamp(8.0f / maxFrame, 0.0f, 1.0f);
         var progressTargetEnd = Mathf.Clamp(16.0f / maxFrame, 0.0f, 1.0f);
         var progressEnd = Mathf.Clamp(19.0f / maxFrame, 0.0f, 1.0f);
-        if (maxProgress < progressTargetStart) {
-          value = (maxProgress - progressStart) / (progressTargetStart - progressStart);
+        if (progress < progressTargetStart) {
+          value = (progress - progressStart) / (progressTargetStart - progressStart);
         }
-        if (maxProgress > progressTargetEnd) {
-          value = 1.0f - (maxProgress - progressTargetEnd) / (progressEnd - progressTargetEnd);
+        if (progress > progressTargetEnd) {
+          value = 1.0f - (progress - progressTargetEnd) / (progressEnd - progressTargetEnd);
         }
       }
       return Mathf.Clamp(value, 0.0f, 1.0f);

@@ -350,9 +350,9 @@ namespace Friends.Birdhouse {
       var left = new Vector3(-1.28f, transform.position.y, transform.position.z);
       var right = new Vector3(+1.28f, transform.position.y, transform.position.z);
       var up = Vector3.up * 0.35f;
-      var parent = IsHost ? right : left;
+      var highFivePoint = IsHost ? right : left;
       DefaultOffset = GetComponent<Transform>().localPosition;
-      HighFiveOffset = transform.InverseTransformPoint(parent) + up;
+      HighFiveOffset = transform.InverseTransformPoint(highFivePoint) + up;
     }
 
     protected void InitTimeout() {

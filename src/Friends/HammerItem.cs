@@ -65,7 +65,7 @@ namespace Friends
             {
                 if (TouchDispatcher.Instance != null)
                 {
-                    TouchDispatcher.Instance.Add((ISingleTouchObserver)this, 1, true);
+                    TouchDispatcher.Instance.Add(this, 1, true);
                 }
             }
 
@@ -73,7 +73,7 @@ namespace Friends
             {
                 if (TouchDispatcher.Instance != null)
                 {
-                    TouchDispatcher.Instance.Remove((ISingleTouchObserver)this);
+                    TouchDispatcher.Instance.Remove(this);
                 }
             }
 

@@ -26,12 +26,12 @@ public class BlanketController : MonoBehaviour, ISingleTouchObserver, IUnboundSi
     {
         get 
         { 
-            Transform o = GetComponent<Transform>();
-            while(o.parent != null) 
+            Transform root = GetComponent<Transform>();
+            while(root.parent != null) 
             {
-                o = o.parent;
+                root = root.parent;
             }
-            return o.GetComponentInChildren<Camera>(); 
+            return root.GetComponentInChildren<Camera>(); 
         }
     }
     public BlanketDrop Drop { get; set; }

@@ -21,12 +21,12 @@ public class LampController : MonoBehaviour, ISingleTouchObserver, IUnboundSingl
 	{
 		get 
 		{ 
-			Transform o = GetComponent<Transform>();
-			while(o.parent != null) 
+			Transform root = GetComponent<Transform>();
+			while(root.parent != null) 
 			{
-				o = o.parent;
+				root = root.parent;
 			}
-			return o.GetComponentInChildren<Camera>(); 
+			return root.GetComponentInChildren<Camera>(); 
 		}
 	}
     public Transform Dark { get { return GetComponent<Transform>().Find("Dark"); } }

@@ -146,7 +146,7 @@ public class CarController : ItemController
 
 	public override void Reveal()
 	{
-		if (State == 0)
+		if (State == CarState.Hidden)
 		{
 			base.Reveal();
 			Engine.OnCarRevealed(this);

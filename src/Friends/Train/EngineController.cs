@@ -163,9 +163,9 @@ namespace Friends.Train
       {
         Vector3 usableToMin = MinPosition - Position;
         Vector3 usableToMax = MaxPosition - Position;
-        Vector3 delta2 = MotorTarget - Position;
+        Vector3 toTarget = MotorTarget - Position;
 
-        if (usableToMin.x <= 0.0f && usableToMax.x >= 0.0f && Mathf.Abs(delta2.x) < 0.01f)
+        if (usableToMin.x <= 0.0f && usableToMax.x >= 0.0f && Mathf.Abs(toTarget.x) < 0.01f)
         {
           TurnMotorOff();
         }

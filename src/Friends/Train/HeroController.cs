@@ -402,15 +402,15 @@ namespace Friends.Train
     {
       get
       {
-        bool needsInitialization = false;
+        bool hasBounds = false;
         Bounds bounds = new Bounds();
 
         foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
         {
-          if (!needsInitialization)
+          if (!hasBounds)
           {
             bounds = renderer.bounds;
-            needsInitialization = true;
+            hasBounds = true;
           }
           else
           {
@@ -418,7 +418,7 @@ namespace Friends.Train
           }
         }
 
-        if (!needsInitialization)
+        if (!hasBounds)
         {
           bounds = new Bounds();
           bounds.center = GetComponent<Transform>().position;

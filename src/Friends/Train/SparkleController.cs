@@ -60,8 +60,7 @@ namespace Friends.Train {
         // LateUpdate
         public void LateUpdate() {
             if (Item != null) {
-                var t = transform;
-                t.position = Item.Position + ItemOffset + Vector3.back * 0.01f;
+                transform.position = Item.Position + ItemOffset + Vector3.back * 0.01f;
             }
         }
 

@@ -81,7 +81,7 @@ public class FaucetHose : MonoBehaviour {
         GameObject jointTemplate = Transform.Find("Joint").gameObject;
         Vector3 offset = (Vector3) ((Vector2) (Nozzle.Position - Transform.position));
         float totalNumJoints = NumSegments + 1; //fixed base + NumSegments-1 joints + moveable end
-        float restDistance = offset.magnitude / ((float) NumSegments);
+        float restDistance = offset.magnitude / NumSegments;
         Vector3 direction = offset.normalized;
         List<FaucetHoseJoint> joints = new List<FaucetHoseJoint>();
 

@@ -216,7 +216,7 @@ public class FaucetNozzle : MonoBehaviour {
 
 		float delta = targetVolume - GetComponent<AudioSource>().volume;
 		float incrementalFactor = 0.05f;
-		float increment = Mathf.Sign(delta) * Mathf.Min(Mathf.Abs((float) delta), incrementalFactor); 
+		float increment = Mathf.Sign(delta) * Mathf.Min(Mathf.Abs(delta), incrementalFactor); 
 
 		GetComponent<AudioSource>().volume += increment;
 

@@ -48,7 +48,7 @@ public class SinkSudParticle : UnityEngine.MonoBehaviour
 
     private void UpdateScale ()
     {
-        float scaleDelta = (float)(TargetScale - Scale), vangLerp = 0.1f;
+        float scaleDelta = TargetScale - Scale, vangLerp = 0.1f;
 
         if (scaleDelta < 0.01f)
             Scale = TargetScale;
@@ -56,9 +56,9 @@ public class SinkSudParticle : UnityEngine.MonoBehaviour
             Scale += vangLerp * scaleDelta;
 
         float vfxAmp = 0.1f, vfxDur = 0.25f;
-        float vfxTheta = 2.0f * (float)Mathf.PI * Time.time / vfxDur;
+        float vfxTheta = 2.0f * Mathf.PI * Time.time / vfxDur;
         float scaleX = 1.0f + vfxAmp * Mathf.Sin(vfxTheta), scaleY = 1.0f / scaleX;
-        UnityEngine.Vector3 localScale = (float)Scale * UnityEngine.Vector3.one;
+        UnityEngine.Vector3 localScale = Scale * UnityEngine.Vector3.one;
 
         localScale.x *= scaleX;
         localScale.y *= scaleY;
@@ -208,7 +208,7 @@ public class SoapBubble : UnityEngine.MonoBehaviour
     }
 
     private UnityEngine.Vector3 RandomPosition {
-        get { return Emitter.Transform.position + 5.0f * Mathf.Cos((float)Mathf.PI * Random.value) * UnityEngine.Vector3.right; }
+        get { return Emitter.Transform.position + 5.0f * Mathf.Cos(Mathf.PI * Random.value) * UnityEngine.Vector3.right; }
     }
 
     private float RandomTargetScale {
@@ -248,7 +248,7 @@ public class SoapBubble : UnityEngine.MonoBehaviour
             Scale += vangLerp * scaleDelta;
 
         float vfxAmp = 0.07f, vfxDur = 40.0f;
-        float vfxTheta = 2.0f * (float)Mathf.PI * (float)FramesBeforePop / vfxDur;
+        float vfxTheta = 2.0f * Mathf.PI * FramesBeforePop / vfxDur;
         float scaleX = 1.0f + vfxAmp * Mathf.Sin(vfxTheta), scaleY = 1.0f / scaleX;
         UnityEngine.Vector3 localScale = Scale * UnityEngine.Vector3.one;
 
@@ -504,7 +504,7 @@ public class WaterDrop : UnityEngine.MonoBehaviour
 
     public float Scale {
         get { return Transform.localScale.x; }
-        set { Transform.localScale = (float)value * UnityEngine.Vector3.one; }
+        set { Transform.localScale = value * UnityEngine.Vector3.one; }
     }
 
     public UnityEngine.Vector3 Velocity { get; set; }
@@ -538,9 +538,9 @@ public class WaterDrop : UnityEngine.MonoBehaviour
     private void UpdateRotation ()
     {
         float angle = Mathf.Atan2(Velocity.x, Mathf.Abs(Velocity.y));
-        float eulerZ = (float)angle * Mathf.Rad2Deg;
+        float eulerZ = angle * Mathf.Rad2Deg;
 
-        Transform.eulerAngles = (float)eulerZ * UnityEngine.Vector3.forward;
+        Transform.eulerAngles = eulerZ * UnityEngine.Vector3.forward;
     }
 
     private void UpdateScale ()

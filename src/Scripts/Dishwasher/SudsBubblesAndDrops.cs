@@ -48,12 +48,12 @@ public class SinkSudParticle : UnityEngine.MonoBehaviour
 
     private void UpdateScale ()
     {
-        float scaleDelta = TargetScale - Scale, vangLerp = 0.1f;
+        float scaleDelta = TargetScale - Scale, scaleLerp = 0.1f;
 
         if (scaleDelta < 0.01f)
             Scale = TargetScale;
         else
-            Scale += vangLerp * scaleDelta;
+            Scale += scaleLerp * scaleDelta;
 
         float vfxAmp = 0.1f, vfxDur = 0.25f;
         float vfxTheta = 2.0f * Mathf.PI * Time.time / vfxDur;
@@ -240,12 +240,12 @@ public class SoapBubble : UnityEngine.MonoBehaviour
 
     private void UpdateScale ()
     {
-        float scaleDelta = TargetScale - Scale, vangLerp = 0.2f;
+        float scaleDelta = TargetScale - Scale, scaleLerp = 0.2f;
 
         if (scaleDelta < 0.01f)
             Scale = TargetScale;
         else
-            Scale += vangLerp * scaleDelta;
+            Scale += scaleLerp * scaleDelta;
 
         float vfxAmp = 0.07f, vfxDur = 40.0f;
         float vfxTheta = 2.0f * Mathf.PI * FramesBeforePop / vfxDur;

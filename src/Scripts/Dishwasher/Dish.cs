@@ -1,4 +1,4 @@
-// Dish: written for the port (missing from the first commit); a dish covered in DishSud children that rises from the sink when it is activated, is washed clean and is dried.
+// Dish: a dish covered in DishSud children that rises from the sink when it is activated, is washed clean and is dried.
 using UnityEngine;
 
 public class Dish : MonoBehaviour {

@@ -1,4 +1,4 @@
-// DishSud: written for the port (missing from the first commit); a sud on a dish (with a Collider2D) that a water drop dissolves a little at a time.
+// DishSud: a sud on a dish (with a Collider2D) that a water drop dissolves a little at a time.
 using UnityEngine;
 
 public class DishSud : MonoBehaviour {

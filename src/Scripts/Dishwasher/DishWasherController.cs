@@ -1,4 +1,4 @@
-// DishWasherController: written for the port (missing from the first commit); the scene controller that brings the dishes up one at a time, has them washed and dried, then the high five and home.
+// DishWasherController: the scene controller that brings the dishes up one at a time, has them washed and dried, then the high five and home.
 using System.Collections;
 using Friends.Buttons;
 using UnityEngine;
